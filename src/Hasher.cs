@@ -8,8 +8,6 @@ using UnityEngine;
 using IO = System.IO;
 using System.Security.Cryptography;
 using System.Text;
-using UnityEngine.Networking;
-using UnityEngine.XR;
 
 /// <summary>
 /// One instance hashes one path at a time; IsLocked and Progress follow that single run.

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Ookii.Dialogs;
 using System;
 using System.IO;
 using System.Security.Cryptography;
@@ -327,7 +326,7 @@ namespace LorreNix.GPv3Integration
                 if (File.Exists(path + ".tmp"))
                     File.Delete(path + ".tmp");
 
-                string json = JsonConvert.SerializeObject(serializable, Formatting.Indented, new CustomGPv3Converter_ExportOnly());
+                string json = JsonConvert.SerializeObject(serializable, Newtonsoft.Json.Formatting.Indented, new CustomGPv3Converter_ExportOnly());
 
                 File.WriteAllText(path + ".tmp", encryption ? Encryption.Encrypt(json) : json);
 

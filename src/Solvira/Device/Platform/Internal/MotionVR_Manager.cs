@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using LorreNix;
+using GPv3Integration = LorreNix.GPv3Integration;
 using Solvira.Device.Platform.Internal.MotionVR;
 
 namespace Solvira.Device.Platform.Internal

@@ -6,7 +6,6 @@ using UnityEngine;
 using AForge.Math;
 using LorreNix;
 using LorreNix.Math;
-using UnityEngine.XR;
 
 namespace Solvira.Device.Platform.Internal.Analysis
 {

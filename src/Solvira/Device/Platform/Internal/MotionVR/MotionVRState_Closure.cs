@@ -1,4 +1,3 @@
-using StateMachine;
 using LorreNix;
 using System.Diagnostics;
 
@@ -48,7 +47,7 @@ namespace Solvira.Device.Platform.Internal.MotionVR
             // the position command repeats for about the first 2.33 s, and zero is sent for the
             // rest.
             if (timer.Elapsed.TotalSeconds > duration || !(MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).IsSerialPortReady())
-                return new Quit();
+                return new StateMachine.Quit();
             else if (timer.Elapsed.TotalSeconds < duration * 1.0f / 3.0f)
                 (MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).SendLogicalValuesToMotionVR(new int[] { 40958, 40958, 40958, 40958 });
             else

@@ -1,4 +1,3 @@
-using StateMachine;
 using UnityEngine;
 using LorreNix.GPv3Integration.Settings;
 

@@ -1,4 +1,3 @@
-using StateMachine;
 using LorreNix;
 
 namespace Solvira.Device.Platform.Internal.MotionVR

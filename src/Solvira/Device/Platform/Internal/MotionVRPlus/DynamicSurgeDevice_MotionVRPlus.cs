@@ -1,4 +1,3 @@
-using Ookii.Dialogs;
 using System;
 using System.Diagnostics;
 using System.IO.Ports;
@@ -57,7 +56,7 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
         /// </summary>
         protected virtual void Thread()
         {
-            if (LorreNix.PersistentSingleton<MotionVRPlus_Manager>.Instance.usage == Usage.Disable)
+            if (LorreNix.PersistentSingleton<MotionVRPlus_Manager>.Instance.usage == Usage.Disabled)
                 return;
 
             GameConsole.Log("[MotionVR+] Thread started !", "", MotionVRPlus_Manager.Verbose);

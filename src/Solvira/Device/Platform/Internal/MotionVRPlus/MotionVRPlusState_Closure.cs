@@ -26,12 +26,12 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
             {
                 // After a link failure there is nothing to close, so it quits at once.
                 if (MotionVRPlus_Manager.CurrentSurgeDevice.GetSCN6().FailureHappened)
-                    return new StateMachine.Quit((int)MotionVRPlus_Manager.State.Over);
+                    return new StateMachine.Quit((int)State.Over);
                 // Close is issued only on the first tick; later ticks poll the same task.
                 _result = MotionVRPlus_Manager.CurrentSurgeDevice.CloseSCN6(false);
             }
             else if (_result.IsCompleted)
-                return new StateMachine.Quit((int)MotionVRPlus_Manager.State.Over);
+                return new StateMachine.Quit((int)State.Over);
             return base.Process();
         }
 
@@ -42,7 +42,7 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
 
         public override int GetStateID()
         {
-            return (int)MotionVRPlus_Manager.State.Shutdown;
+            return (int)State.Shutdown;
         }
     }
 }

@@ -51,7 +51,7 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
 
         public override int GetStateID()
         {
-            return (int)MotionVRPlus_Manager.State.Lost;
+            return (int)State.Lost;
         }
     }
 }

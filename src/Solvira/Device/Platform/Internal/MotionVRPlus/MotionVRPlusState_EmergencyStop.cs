@@ -32,7 +32,7 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
 
         public override int GetStateID()
         {
-            return (int)MotionVRPlus_Manager.State.EmergencyStop;
+            return (int)State.EmergencyStop;
         }
     }
 }

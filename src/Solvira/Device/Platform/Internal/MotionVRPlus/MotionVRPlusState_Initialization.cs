@@ -1,4 +1,3 @@
-using StateMachine;
 using LorreNix;
 using Solvira.Device.Platform.Internal.MotionVR;
 using System;
@@ -6,7 +5,6 @@ using Exception = System.Exception;
 using LorreNix.GPv3Integration.Settings;
 using System.Threading.Tasks;
 using System.Diagnostics;
-using System.Windows;
 using UnityEngine;
 
 namespace Solvira.Device.Platform.Internal.MotionVRPlus

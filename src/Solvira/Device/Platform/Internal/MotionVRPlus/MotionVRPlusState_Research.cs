@@ -1,4 +1,3 @@
-using StateMachine;
 using System.Threading.Tasks;
 using System.Diagnostics;
 using System.IO.Ports;
@@ -45,7 +44,7 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
                 if (timer.Elapsed.TotalSeconds > duration)
                 {
                     GameConsole.LogWarning("[MotionVR+] Timeout", "Can't open the serial port COM9.", MotionVR_Manager.Verbose);
-                    return new Stop();
+                    return new StateMachine.Stop();
                 }
             }
 

@@ -75,7 +75,7 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
 
         public override int GetStateID()
         {
-            return (int)MotionVRPlus_Manager.State.Running;
+            return (int)State.Running;
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Solvira.Device.Platform.Internal.StaticVR
         public override void Update()
         {
             // In simulator mode the machine is not advanced, so no hardware state changes.
-            if ((StaticVR_Manager.Instance.usage == StaticVR_Manager.Usage.Simulator) || (_stateMachine == null))
+            if ((StaticVR_Manager.Instance.usage == Usage.Simulator) || (_stateMachine == null))
                 return;
             _stateMachine.Process();
         }
@@ -59,7 +59,7 @@ namespace Solvira.Device.Platform.Internal.StaticVR
             GameConsole.Log("[StaticVR] Activate device", "KFORCE Plates", StaticVR_Manager.Verbose);
             // A machine that is already active is kept; only a missing or Off machine restarts
             // from research.
-            if ((_stateMachine == null) || (_stateMachine.GetStateID() == (int)StaticVR_Manager.State.Off))
+            if ((_stateMachine == null) || (_stateMachine.GetStateID() == (int)State.Off))
             {
                 _stateMachine = new StateMachine(new StaticVRState_Research());
             }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO.Ports;
 using System.Threading;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using LorreNix;
 
 namespace Solvira.Device.Platform.Internal.StaticVR {

@@ -36,7 +36,7 @@ namespace Solvira.Device.Platform.Internal.StaticVR
             // After 0.1 s the machine quits, and Exit then closes the two platforms.
             if (timer.Elapsed.TotalSeconds > duration)
             {
-                return new StateMachine.Quit(StaticVR_Manager.State.Closed.GetValue());
+                return new StateMachine.Quit(State.Closed.GetValue());
             }
 
             return base.Process();
@@ -52,6 +52,6 @@ namespace Solvira.Device.Platform.Internal.StaticVR
             base.Exit();
         }
 
-        public override int GetStateID() { return StaticVR_Manager.State.Closure.GetValue(); }
+        public override int GetStateID() { return State.Closure.GetValue(); }
     }
 }

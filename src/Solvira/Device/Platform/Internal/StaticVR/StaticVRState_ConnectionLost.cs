@@ -14,6 +14,6 @@ namespace Solvira.Device.Platform.Internal.StaticVR
             duration = 60;
         }
 
-        public override int GetStateID() { return StaticVR_Manager.State.ConnectionLost.GetValue(); }
+        public override int GetStateID() { return State.ConnectionLost.GetValue(); }
     }
 }

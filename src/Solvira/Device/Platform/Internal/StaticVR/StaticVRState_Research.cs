@@ -123,7 +123,7 @@ namespace Solvira.Device.Platform.Internal.StaticVR
             base.Exit();
         }
 
-        public override int GetStateID()  { return StaticVR_Manager.State.Research.GetValue(); }
+        public override int GetStateID()  { return State.Research.GetValue(); }
 
         private void InvalidPortCallback(KFORCEResearch research, System.Exception e)
         {

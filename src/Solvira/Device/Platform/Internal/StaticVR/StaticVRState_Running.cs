@@ -84,7 +84,7 @@ namespace Solvira.Device.Platform.Internal.StaticVR
 
         public override int GetStateID()
         {
-            return StaticVR_Manager.State.Running.GetValue();
+            return State.Running.GetValue();
         }
     }
 }

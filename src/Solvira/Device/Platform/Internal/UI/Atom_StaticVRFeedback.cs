@@ -59,7 +59,7 @@ namespace Solvira.Device.Platform.Internal.UI
                 }
                 // CoP is clamped, then mapped from [-1,1] into anchor space [0,1].
                 cursorGlobal.anchorMax = cursorGlobal.anchorMin = (StaticVR_Manager.ClampCoP(Solvira.Device.Platform.StaticVR.GetCoP()) + Vector2.one) * 0.5f;
-                if (DeviceSettings.GetForcePlateDevice() == ForcePlateDevice.KFORCE || DeviceSettings.GetForcePlateDevice() == ForcePlateDevice.MOTIONVR_PLATES)
+                if (DeviceSettings.GetForcePlateDevice() == ForcePlateDevice.KFORCE_PLATES || DeviceSettings.GetForcePlateDevice() == ForcePlateDevice.MOTIONVR_PLATES)
                 {
                     cursorLeft.gameObject.SetActive(true);
                     cursorRight.gameObject.SetActive(true);

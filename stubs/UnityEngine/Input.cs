@@ -1,0 +1,57 @@
+// Stand-in for the Unity engine's Input and KeyCode: keys, axes and the mouse are fed by the host
+// through EngineHost between frames (call from the loop's thread). A key goes "down" or "up" for
+// the one frame after the host holds or releases it; a pressed key is released after its frame.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Input
+    {
+        internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>(),
+            nextDown = new HashSet<KeyCode>(), nextUp = new HashSet<KeyCode>(), taps = new HashSet<KeyCode>();
+        internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+
+        public static Vector3 mousePosition { get; internal set; }
+        public static bool GetKey(KeyCode key) => held.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => down.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
+        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+        public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0;
+        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
+
+        internal static void BeginFrame()
+        {
+            down.Clear(); down.UnionWith(nextDown); nextDown.Clear();
+            up.Clear(); up.UnionWith(nextUp); nextUp.Clear();
+        }
+        internal static void EndFrame()
+        {
+            foreach (var k in taps) EngineHost.ReleaseKey(k);
+            taps.Clear();
+        }
+        internal static void Reset()
+        {
+            foreach (var s in new[] { held, down, up, nextDown, nextUp, taps }) s.Clear();
+            axes.Clear();
+            mousePosition = default;
+        }
+    }
+
+    public enum KeyCode
+    {
+        None, Backspace, Tab, Return, Escape, Space, Delete, Insert, Home, End, PageUp, PageDown,
+        UpArrow, DownArrow, RightArrow, LeftArrow,
+        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        Keypad0, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
+        KeypadPeriod, KeypadDivide, KeypadMultiply, KeypadMinus, KeypadPlus, KeypadEnter,
+        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
+        Mouse0, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
+        JoystickButton0, JoystickButton1, JoystickButton2, JoystickButton3, JoystickButton4,
+        JoystickButton5, JoystickButton6, JoystickButton7, JoystickButton8, JoystickButton9,
+        JoystickButton10, JoystickButton11, JoystickButton12, JoystickButton13, JoystickButton14,
+        JoystickButton15, JoystickButton16, JoystickButton17, JoystickButton18, JoystickButton19,
+    }
+}
