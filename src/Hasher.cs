@@ -35,6 +35,7 @@ public class Hasher
         }
 
         _isLocked = true;
+        _hashedSize = 0;
 
         IO.FileAttributes attributes = IO.File.GetAttributes(path);
         bool isDirectory = attributes.HasFlag(IO.FileAttributes.Directory);
@@ -71,6 +72,7 @@ public class Hasher
         }
 
         _isLocked = true;
+        _hashedSize = 0;
 
         IO.FileAttributes attributes = IO.File.GetAttributes(path);
         bool isDirectory = attributes.HasFlag(IO.FileAttributes.Directory);
@@ -106,8 +108,7 @@ public class Hasher
     }
 
     /// <summary>
-    /// The reader may detect a byte order mark, but otherwise uses the given encoding, while the
-    /// bytes were written by a default StreamWriter.
+    /// The string goes through a stream written and read with the given encoding.
     /// </summary>
     public static HashFile ExtractFromString(string str, Encoding encoding)
     {
@@ -117,7 +118,7 @@ public class Hasher
         }
 
         // Don't add the using as it will close the file
-        IO.StreamReader streamReader = new IO.StreamReader(GenerateStreamFromString(str), encoding, true);
+        IO.StreamReader streamReader = new IO.StreamReader(GenerateStreamFromString(str, encoding), encoding, true);
 
         return ExtractFromStreamReader(streamReader);
     }
@@ -179,12 +180,12 @@ public class Hasher
 
                 streamReader.Read(); // consume tabulation
 
-                // Exactly 32 chars, one per SHA-256 byte, followed by the newline, which is not
-                // read here.
+                // Exactly 32 chars, one per SHA-256 byte, followed by the newline.
                 char[] hashAsChar = new char[32];
                 streamReader.Read(hashAsChar, 0, 32);
+                streamReader.Read(); // consume newline
 
-                position += 32;
+                position += 33;
 
                 byte[] hash = HashFile.CharsToHash(hashAsChar);
 
@@ -235,10 +236,10 @@ public class Hasher
         return extracted;
     }
 
-    private static IO.Stream GenerateStreamFromString(string s)
+    private static IO.Stream GenerateStreamFromString(string s, Encoding encoding)
     {
         IO.MemoryStream stream = new IO.MemoryStream();
-        IO.StreamWriter writer = new IO.StreamWriter(stream);
+        IO.StreamWriter writer = new IO.StreamWriter(stream, encoding);
         writer.Write(s);
         writer.Flush();
         stream.Position = 0;

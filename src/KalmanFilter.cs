@@ -246,7 +246,7 @@ public class KalmanFilter{
 
         else if (model == KalmanModel.CONSTANT_ACCELERATION)
             return process_noise * new Matrix4x4(new Vector4(0.05f * Mathf.Pow(dt,5), 0.125f * Mathf.Pow(dt,4), Mathf.Pow(dt,3) / 6, 0),
-                                                new Vector4(0.125f * Mathf.Pow(dt,4), Mathf.Pow(dt,3) / 6, 0.5f * dt * dt, 0),
+                                                new Vector4(0.125f * Mathf.Pow(dt,4), Mathf.Pow(dt,3) / 3, 0.5f * dt * dt, 0),
                                                 new Vector4(Mathf.Pow(dt,3) / 6, 0.5f * dt * dt, dt, 0),
                                                 new Vector4(0, 0, 0, 1));
         else

@@ -34,7 +34,7 @@ namespace LorreNix
         private void Update()
         {
             // Cache the info so that it only has to be retrieved once per frame.
-            if (lastUpdateTime != DateTime.Now.Ticks)
+            if (lastUpdateTime != Time.frameCount)
             {
                 // A copy, not the same reference. If both fields pointed at one list, GetKeyDown
                 // and GetKeyUp could never be true.
@@ -58,7 +58,7 @@ namespace LorreNix
                             s_pressed.Remove(key);
                     }
                 }
-                lastUpdateTime = DateTime.Now.Ticks;
+                lastUpdateTime = Time.frameCount;
             }
         }
 

@@ -47,13 +47,15 @@ namespace Solvira
                     // After an abort the fields are cleared and the cancel callback still runs.
                     _thread = null;
                     _isThreadStarted = false;
+                    Thread.ResetAbort();
                 }
                 catch (Exception ex)
                 {
                     Debug.LogException(ex);
-                    // Clears the controller state; the thread is the caller, so the abort itself
-                    // is not what ends it here.
-                    StopThread();
+                    // Clears the controller state without aborting this thread, so the cancel
+                    // callback still runs.
+                    _thread = null;
+                    _isThreadStarted = false;
                 }
 
                 // The cancel callback runs after every exit path, normal completion included.

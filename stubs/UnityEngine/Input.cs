@@ -17,7 +17,11 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0;
+        // As Unity's default input axes, the arrow keys drive Horizontal and Vertical when the
+        // host's axis (the stick) is at rest.
+        public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) && v != 0 ? v
+            : axisName == "Horizontal" ? Keys(KeyCode.RightArrow, KeyCode.LeftArrow) : axisName == "Vertical" ? Keys(KeyCode.UpArrow, KeyCode.DownArrow) : 0;
+        static float Keys(KeyCode positive, KeyCode negative) => (GetKey(positive) ? 1 : 0) - (GetKey(negative) ? 1 : 0);
         public static float GetAxisRaw(string axisName) => GetAxis(axisName);
 
         internal static void BeginFrame()

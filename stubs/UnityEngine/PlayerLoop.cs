@@ -212,7 +212,7 @@ namespace UnityEngine
         public static float smoothDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1;
         internal static float realtime;
-        internal static int frameCount;
+        public static int frameCount { get; private set; }
 
         internal static void Advance(float dt)
         {

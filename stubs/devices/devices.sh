@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Stand-in for the hardware: virtual serial ports (socat pty pairs) with an emulator on the far
 # end of each. The program's end is /dev/ttyUSB_COM<n>; the emulator's end is $DEVICES_DIR/COM<n>.
-#   devices.sh start DEVICE...   plates (COM3 left, COM4 right), motionvr (COM8), scn6 (COM9)
+#   devices.sh start DEVICE...   plates (COM3 left, COM4 right), motionvr (COM8), scn6 (COM9),
+#                                forceseat (a process named ForceSeatPM, no port)
 #   devices.sh stop [DEVICE...]  stops emulators and ports (all when none is named)
 #   devices.sh kill|revive EMULATOR   stops or restarts one emulator, keeping its port
 #   devices.sh shim              builds the LD_PRELOAD shim and prints its path
@@ -42,6 +43,13 @@ stop_pid() {
   rm -f "$1"
 }
 
+# The motion system's ForceSeatPM: Mono names a process after its executable file, so a copy of
+# sleep runs under that name, its parent shell waiting so that it ends without a zombie.
+forceseat() { # start|stop
+  stop_pid "$dir/ForceSeatPM.pid"
+  [ "$1" = stop ] || { rm -f "$dir/ForceSeatPM"; cp "$(command -v sleep)" "$dir/ForceSeatPM"; ("$dir/ForceSeatPM" infinity & echo $! >"$dir/ForceSeatPM.pid"; wait) & }
+}
+
 case ${1:-} in
   shim)
     [ "$dir/ptyshim.so" -nt "$here/ptyshim.c" ] || gcc -shared -fPIC -O2 -o "$dir/ptyshim.so" "$here/ptyshim.c" -ldl
@@ -49,20 +57,22 @@ case ${1:-} in
   start)
     shift
     for device in "$@"; do
+      [ "$device" != forceseat ] || { forceseat start; continue; }
       for entry in $(ports_of "$device"); do
         port=${entry%%:*}; name=${entry#*:}
         stop_pid "$dir/$name.pid"; stop_pid "$dir/COM$port.pid"
         socat pty,raw,echo=0,link=/dev/ttyUSB_COM$port pty,raw,echo=0,link="$dir/COM$port" &
         echo $! >"$dir/COM$port.pid"
         for _ in $(seq 50); do [ -e "$dir/COM$port" ] && [ -e /dev/ttyUSB_COM$port ] && break; sleep 0.1; done
-        : >"$dir/$name.log"
+        : >"$dir/$name.log"; rm -f "$dir/$name.ctl" "$dir/$name.state"
         start_emulator "$name" "$port"
       done
     done ;;
   stop)
     shift
-    devices=${*:-plates motionvr scn6}
+    devices=${*:-plates motionvr scn6 forceseat}
     for device in $devices; do
+      [ "$device" != forceseat ] || { forceseat stop; continue; }
       for entry in $(ports_of "$device"); do
         port=${entry%%:*}; name=${entry#*:}
         stop_pid "$dir/$name.pid"; stop_pid "$dir/COM$port.pid"

@@ -34,6 +34,8 @@ namespace LorreNix.Debugger
             }
 
             formatted += log;
+
+            UnityEngine.Debug.Log(formatted);
         }
 
         /// <summary>

@@ -83,8 +83,8 @@ namespace LorreNix.GPv3Integration
         /// <returns></returns>
         public static string GetName(string key)
         {
-            // This does not call Initialize, so if it runs before any initializing call, every key
-            // is unknown and it throws.
+            Initialize();
+
             string displayName;
             if (ExistsAsParameter(key))
                 displayName = s_parameters[key].displayName;
@@ -114,6 +114,8 @@ namespace LorreNix.GPv3Integration
         /// <returns></returns>
         public static Units GetUnit(string key)
         {
+            Initialize();
+
             if (ExistsAsParameter(key))
                 return s_parameters[key].GetUnit();
             else if (ExistsAsResult(key))
@@ -202,6 +204,7 @@ namespace LorreNix.GPv3Integration
                 // Parameters and results are loaded before translation. A failed load keeps the
                 // previous, initially empty, dictionary and only logs.
                 LoadParametersFromFile();
+                CheckCommonParameters();
                 LoadResultsFromFile();
                 LoadTranslation();
 
@@ -296,9 +299,7 @@ namespace LorreNix.GPv3Integration
             if (!ExistsAsParameter(parameterKey))
                 throw new InvalidParameterException($"The key {parameterKey} doesn't exist.");
 
-            // This is a reference comparison on boxed objects, so two equal boxed numbers still
-            // count as a change and raise the event.
-            if (s_parameters[parameterKey].value != value)
+            if (!Equals(s_parameters[parameterKey].value, value))
             {
                 s_parameters[parameterKey].value = value;
                 OnParameterValueChanged?.Invoke(parameterKey);
@@ -310,9 +311,7 @@ namespace LorreNix.GPv3Integration
             if (!ExistsAsResult(resultKey))
                 throw new InvalidParameterException($"The key {resultKey} doesn't exist.");
 
-            // As with parameters, boxed values are compared by reference, so writing an equal
-            // value can still raise OnResultValueChanged.
-            if (s_result[resultKey].@default != value)
+            if (!Equals(s_result[resultKey].@default, value))
             {
                 s_result[resultKey].@default = value;
                 OnResultValueChanged?.Invoke(resultKey);

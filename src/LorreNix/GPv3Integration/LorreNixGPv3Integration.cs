@@ -42,6 +42,7 @@ namespace LorreNix.GPv3Integration
         }
         internal static string Decrypt(string message)
         {
+            message = message.Trim();
             if (message.StartsWith("{") && message.EndsWith("}"))
                 return message;
 

@@ -19,8 +19,8 @@ namespace LorreNix.Parameters
         public float GetMinValue() { return slider.minValue; }
         public float GetMaxValue() { return slider.maxValue; }
 
-        /// <summary>Called when the slider moves.</summary>
-        public virtual void SetSliderValue(float value) { slider.value = value; }
+        /// <summary>Called when the slider moves (OffsetSliderBlock redraws its fills).</summary>
+        public virtual void SetSliderValue(float value) { }
 
         public virtual void SetValue(float value) { slider.value = value; }
         public virtual void SetMinValue(float value) { slider.minValue = value; }

@@ -79,7 +79,7 @@ namespace LorreNix.GPv3Integration.Settings
             {
                 if (_singleton == null)
                 {
-                    if (FileLoader.ImportCommonSettings(false))
+                    if (FileLoader.ImportCommonSettings(true))
                         GameConsole.Log($"[CommonSettings] Settings imported !", _singleton.ToString(), true);
                     else
                     {

@@ -203,14 +203,7 @@ namespace LorreNix.GPv3Integration.Settings
 
         private static float DistanceConvertion_FromMetric(float meters)
         {
-            // Whole feet are floored. The inch remainder is only returned for negative lengths;
-            // otherwise the result is the full fractional feet.
-            var cachedF = Mathf.Floor(meters * footConversion);
-            var cachedI = (meters - cachedF / footConversion) * inchConversion;
-            if (cachedF < 0)
-                return cachedI;
-            else
-                return meters * footConversion;
+            return meters * footConversion;
         }
         
         private static float DistanceConvertion_FromImperial(float foot)

@@ -295,10 +295,8 @@ namespace Solvira.Device.Platform.Internal.Analysis
             Complex[] complexes = new Complex[complexArraySize];
             for (int i = 0; i < complexes.Length; i++)
             {
-                // Only the imaginary part carries the sway magnitude; the real part holds i /
-                // frequencyStep, so the transform input mixes a time ramp with the signal and
-                // magnitudes include that ramp's contribution.
-                complexes[i] = new Complex(i / frequencyStep, i < recordedData.Count ? recordedData[i].staticVRRealCoG.magnitude : 0.0f /*not recorded data are filled to Zero*/);
+                // The CoP path as x + iy, so that a sway along any line shows at its own frequency.
+                complexes[i] = i < recordedData.Count ? new Complex(recordedData[i].staticVRRealCoG.x, recordedData[i].staticVRRealCoG.y) : new Complex(0, 0) /*not recorded data are filled to Zero*/;
             }
             //Direct Fourier Transform
             FourierTransform.FFT(complexes, FourierTransform.Direction.Forward);

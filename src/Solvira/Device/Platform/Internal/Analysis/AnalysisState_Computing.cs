@@ -25,7 +25,8 @@ namespace Solvira.Device.Platform.Internal.Analysis
             // Thread controller is parented under the manager, or at the root when there is no
             // manager.
             _threadController = ThreadController.Instantiate(Singleton<Analysis_Manager>.Instance?.transform, "Analysis_ThreadController");
-            _threadController.StartThread(Thread);
+            // Not aborted on quit: the manager holds the quit until the result is exported.
+            _threadController.StartThread(Thread, null, false);
         }
 
         public override StateMachine.State Process()

@@ -106,8 +106,10 @@ namespace Solvira.Device.Platform.Internal.MotionVR {
             var maxDistance = Mathf.Max(Mathf.Abs(percentage - FactorFront), Mathf.Abs(percentage - FactorRear), Mathf.Abs(percentage - FactorLeft), Mathf.Abs(percentage - FactorRight), Mathf.Abs(percentage - FactorTop), Mathf.Abs(percentage - FactorBottom));
             var time = 0f;
             // Three seconds per unit of distance: going from 0.25 to 1 takes 2.25 s. A zero
-            // distance skips the loop and sets the values directly.
+            // distance skips the loop and sets the values on the next frame: the ramp yields once
+            // first, so that SetFactorPreset has stored the handle this routine clears at its end.
             var duration = 3 * maxDistance;
+            yield return null;
             while (duration > 0f && time < duration) {
                 time += Time.deltaTime;
 

@@ -52,9 +52,9 @@ namespace Solvira.Device.Platform.Internal.MotionVR {
         public override void Activate() {
             LorreNix.GameConsole.Log("[MotionSystem] Activate device", "Motion system", MotionVR_Manager.Verbose);
 
-            // A new research state machine is created only when there is none or its state ID is
-            // 0. Calling this again while it runs keeps the current machine.
-            if (_stateMachine == null || _stateMachine.GetStateID() == 0) {
+            // A new research state machine is created only when there is none or it is Off.
+            // Calling this again while it runs keeps the current machine.
+            if (_stateMachine == null || _stateMachine.GetStateID() == (int)State.Off) {
                 _stateMachine = new StateMachine(new MotionSystemState_Research());
             }
         }

@@ -32,7 +32,7 @@ namespace Solvira.Device.Platform.Internal.MotionVR {
         public override void Activate() {
             LorreNix.GameConsole.Log("[MotionVR] Activate device", "MotionVR", MotionVR_Manager.Verbose);
 
-            if (_stateMachine == null || _stateMachine.GetStateID() == 0) {
+            if (_stateMachine == null || _stateMachine.GetStateID() == (int)State.Off) {
                 _stateMachine = new StateMachine(new MotionVRState_Research());
             }
         }

@@ -88,8 +88,9 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
                 _threadController = ThreadController.Instantiate(transform, "MotionVRPlus_ThreadController");
 
             // Calling Activate again while the thread is running does not start a second loop.
+            // Not aborted on quit: the loop closes the link and QuitAllowed stops it.
             if (!_threadController.IsRunning())
-                _threadController.StartThread(this.Thread);
+                _threadController.StartThread(this.Thread, null, false);
         }
 
         public virtual State GetState()

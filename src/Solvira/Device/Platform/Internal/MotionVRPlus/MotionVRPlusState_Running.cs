@@ -43,8 +43,7 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
                 // A cancelled movement yields null, so the comparison below still sees a change
                 // from the last sent value.
                 SurgeData surge = MotionVRPlus_Manager.MovementCanceled ? null : new SurgeData(MotionVRPlus_Manager.GetDataToSend());
-                // This compares references, so a freshly built SurgeData differs from the last one
-                // unless both are null.
+                // SurgeData's != compares values, so only a changed value (or a cancel) is sent.
                 if (surge != _lastSentSurge)
                 {
                     _result = MotionVRPlus_Manager.CurrentSurgeDevice.SendCurrentSettings();

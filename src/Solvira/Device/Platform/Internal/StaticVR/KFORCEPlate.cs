@@ -63,8 +63,9 @@ namespace Solvira.Device.Platform.Internal.StaticVR {
                 System.Threading.Thread.Sleep(100);
 
                 // Stops any flow left running so the following configuration commands are not
-                // mixed with data.
-                StopDataFlow();
+                // mixed with data; only the command is sent, so the flag the Running state may
+                // already have set stays.
+                ForcePlateDevice_KFORCEPlates.SendMessageToPort(_serialPort, StaticVRByteCode.STOP_DATAFLOW);
 
                 System.Threading.Thread.Sleep(100);
 

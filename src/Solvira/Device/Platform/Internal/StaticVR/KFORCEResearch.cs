@@ -158,8 +158,9 @@ namespace Solvira.Device.Platform.Internal.StaticVR {
             ForcePlateDevice_KFORCEPlates.SendMessageToPort(_serialPort, StaticVRByteCode.STOP_DATAFLOW);
             System.Threading.Thread.Sleep(100);
 
-            // Discards whatever arrived during the pause after the stop command.
-            _serialPort.ReadExisting();
+            // Discards whatever arrived during the pause after the stop command (Mono's
+            // ReadExisting waits for a byte and throws when none comes).
+            _serialPort.DiscardInBuffer();
         }
 
         public string GetPortName() {
