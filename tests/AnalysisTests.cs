@@ -113,26 +113,17 @@ public class AnalysisJobTests : IClassFixture<AnalysisJobTests.Plates>, IDisposa
 {
     public class Plates : IDisposable
     {
-        static readonly string dir = Environment.GetEnvironmentVariable("DEVICES_DIR") ?? "/tmp/vdevices";
-        static string root = AppDomain.CurrentDomain.BaseDirectory;
-
         public Plates()
         {
-            Devices("start plates");
+            DeviceScript.Run("start plates");
             foreach (var side in "LR")
             {
-                var ctl = Path.Combine(dir, $"plate_{side}.ctl");
+                var ctl = Path.Combine(DeviceScript.Dir, $"plate_{side}.ctl");
                 while (!File.Exists(ctl)) Thread.Sleep(10); // written by the emulator as it starts
                 File.WriteAllText(ctl, "load 500 500 500 500\n" + (side == 'L' ? "sway y 2 200\n" : ""));
             }
         }
-        public void Dispose() => Devices("stop plates");
-
-        static void Devices(string args)
-        {
-            while (!File.Exists(Path.Combine(root, "Scripts.slnx"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
-            Process.Start(new ProcessStartInfo("bash", "stubs/devices/devices.sh " + args) { WorkingDirectory = root, UseShellExecute = false }).WaitForExit();
-        }
+        public void Dispose() => DeviceScript.Run("stop plates");
     }
 
     readonly string reports = Path.Combine(Path.GetTempPath(), "reports_" + Guid.NewGuid().ToString("N"));

@@ -14,20 +14,12 @@ using Xunit;
 // The force plates (StaticVR) through the example's scene and the two plate emulators.
 public class PlateTests : IDisposable
 {
-    static readonly string root = FindRoot();
-    static readonly string devicesDir = Environment.GetEnvironmentVariable("DEVICES_DIR") ?? "/tmp/vdevices";
+    static readonly string devicesDir = DeviceScript.Dir;
     static readonly string work = Path.Combine(Path.GetTempPath(), "platetests" + Process.GetCurrentProcess().Id);
     readonly string cwd = Directory.GetCurrentDirectory(), xdg = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
     bool plates;
 
-    static string FindRoot()
-    {
-        var d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-        while (!File.Exists(Path.Combine(d.FullName, "Scripts.slnx"))) d = d.Parent;
-        return d.FullName;
-    }
-
-    static void Devices(string verb, string what) => Process.Start(new ProcessStartInfo("bash", $"stubs/devices/devices.sh {verb} {what}") { WorkingDirectory = root, UseShellExecute = false }).WaitForExit();
+    static void Devices(string verb, string what) => DeviceScript.Run(verb + " " + what);
     static void Load(string side, string loads) => File.WriteAllText($"{devicesDir}/plate_{side}.ctl", "load " + loads + "\n");
     static string Log(string side) => File.ReadAllText($"{devicesDir}/plate_{side}.log");
 

@@ -18,15 +18,7 @@ public class PlatformTests : IDisposable
     readonly string settingsHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
     public void Dispose() { Environment.SetEnvironmentVariable("XDG_DATA_HOME", settingsHome); DeviceSettings.Singleton = null; }
 
-    static readonly string root = FindRoot();
-    static readonly string devicesDir = Environment.GetEnvironmentVariable("DEVICES_DIR") ?? "/tmp/vdevices";
-
-    static string FindRoot()
-    {
-        var d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-        while (!File.Exists(Path.Combine(d.FullName, "Scripts.slnx"))) d = d.Parent;
-        return d.FullName;
-    }
+    static readonly string devicesDir = DeviceScript.Dir;
 
     // A device stand-in (motionvr: the controller emulator on COM8; forceseat: the ForceSeatPM process) for the test's span.
     sealed class Devices : IDisposable
@@ -38,7 +30,7 @@ public class PlatformTests : IDisposable
             Script("start");
             if (device == "motionvr") SpinWait.SpinUntil(() => Log().Contains("listening"), 3000);
         }
-        void Script(string verb) => Process.Start(new ProcessStartInfo("bash", $"stubs/devices/devices.sh {verb} {device}") { WorkingDirectory = root, UseShellExecute = false }).WaitForExit();
+        void Script(string verb) => DeviceScript.Run(verb + " " + device);
         public void Dispose() => Script("stop");
     }
 

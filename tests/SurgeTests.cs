@@ -14,23 +14,14 @@ public class SurgeTests : IClassFixture<SurgeTests.Controller>, IDisposable
 {
     public class Controller : IDisposable
     {
-        public static readonly string Dir = Environment.GetEnvironmentVariable("DEVICES_DIR") ?? "/tmp/vdevices";
-        static string root = AppDomain.CurrentDomain.BaseDirectory;
-
-        public Controller() => Devices("start scn6");
-        public void Dispose() => Devices("stop scn6");
-
-        public static void Devices(string args)
-        {
-            while (!File.Exists(Path.Combine(root, "Scripts.slnx"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
-            Process.Start(new ProcessStartInfo("bash", "stubs/devices/devices.sh " + args) { WorkingDirectory = root, UseShellExecute = false }).WaitForExit();
-        }
+        public Controller() => DeviceScript.Run("start scn6");
+        public void Dispose() => DeviceScript.Run("stop scn6");
     }
 
     Scene scene;
     readonly int logStart = Log().Length;
 
-    static string Log() => File.ReadAllText(Path.Combine(Controller.Dir, "scn6.log"));
+    static string Log() => File.ReadAllText(Path.Combine(DeviceScript.Dir, "scn6.log"));
     // What the emulator reported since the test began.
     string Received() => Log().Substring(logStart);
 
@@ -108,11 +99,11 @@ public class SurgeTests : IClassFixture<SurgeTests.Controller>, IDisposable
     public void LostControllerTakesTheDeviceToLostAndBackToRunning()
     {
         Start();
-        Controller.Devices("kill scn6");
+        DeviceScript.Run("kill scn6");
         MotionVRPlus.SendSurge(0.2f);
         Assert.True(Until(() => MotionVRPlus_Manager.GetState() == State.ConnectionLost));
         Assert.True(Until(() => scene.motionVRPlusState.Searching.activeSelf));
-        Controller.Devices("revive scn6");
+        DeviceScript.Run("revive scn6");
         Assert.True(Until(MotionVRPlus.IsReady, 5));
         Assert.True(Until(() => Received().Contains("received MOVE -1400 ")));
     }
@@ -157,13 +148,13 @@ public class SurgeTests : IClassFixture<SurgeTests.Controller>, IDisposable
     {
         var link = new SCN6_SocketCommunication();
         Assert.StartsWith("OK INIT", link.Initialize(9).Result);
-        File.WriteAllText(Path.Combine(Controller.Dir, "scn6.ctl"), "refuse");
+        File.WriteAllText(Path.Combine(DeviceScript.Dir, "scn6.ctl"), "refuse");
         try
         {
             Assert.False(link.SendData(SCN6_SocketCommunication.MessageType.MoveSCN6, "-100").Result);
             Assert.True(link.FailureHappened);
             Assert.NotEqual(State.Running, link.State);
         }
-        finally { File.Delete(Path.Combine(Controller.Dir, "scn6.ctl")); }
+        finally { File.Delete(Path.Combine(DeviceScript.Dir, "scn6.ctl")); }
     }
 }
