@@ -46,7 +46,7 @@ public static partial class Program
     public static void Main(string[] args)
     {
         Scene = Scene.Build(args);
-        AddPlateCommands(); AddPlatformCommands(); AddSurgeCommands(); AddAnalysisCommands();
+        AddPlateCommands(); AddPlatformCommands(); AddSurgeCommands();
         AddGPv3Commands(); AddTunnelCommands(); AddLibraryCommands();
 
         var lines = new BlockingCollection<string>();
@@ -131,7 +131,6 @@ public static partial class Program
     static partial void AddPlateCommands();
     static partial void AddPlatformCommands();
     static partial void AddSurgeCommands();
-    static partial void AddAnalysisCommands();
     static partial void AddGPv3Commands();
     static partial void AddTunnelCommands();
     static partial void AddLibraryCommands();
