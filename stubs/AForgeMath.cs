@@ -1,4 +1,4 @@
-// Replacement for AForge.Math's Complex and FourierTransform.FFT, the transform done by MathNet.Numerics.
+// Replacement for AForge.Math's Complex and FourierTransform.FFT (forward), the transform done by MathNet.Numerics.
 using System;
 using MathNet.Numerics.IntegralTransforms;
 
@@ -13,19 +13,17 @@ namespace AForge.Math
 
     public static class FourierTransform
     {
-        public enum Direction { Forward = 1, Backward = -1 }
+        public enum Direction { Forward = 1 }
 
-        // In place; the length must be a power of two. Forward is scaled by 1/n, backward is not.
+        // In place, scaled by 1/n; the length must be a power of two.
         public static void FFT(Complex[] data, Direction direction)
         {
             int n = data.Length;
             if (n < 2 || (n & (n - 1)) != 0) throw new ArgumentException("The data length must be a power of 2.");
             var c = new System.Numerics.Complex[n];
             for (int i = 0; i < n; i++) c[i] = new System.Numerics.Complex(data[i].Re, data[i].Im);
-            if (direction == Direction.Forward) Fourier.Forward(c, FourierOptions.NoScaling);
-            else Fourier.Inverse(c, FourierOptions.NoScaling);
-            double s = direction == Direction.Forward ? 1.0 / n : 1.0;
-            for (int i = 0; i < n; i++) data[i] = new Complex(c[i].Real * s, c[i].Imaginary * s);
+            Fourier.Forward(c, FourierOptions.NoScaling);
+            for (int i = 0; i < n; i++) data[i] = new Complex(c[i].Real / n, c[i].Imaginary / n);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Reaktion's ConstantMotion: turns its object at rotation.velocity degrees a second around rotation.axis.
+// Stand-in for Reaktion's ConstantMotion: turns its object at rotation.velocity degrees a second around its z axis.
 using UnityEngine;
 
 namespace Reaktion
@@ -8,7 +8,6 @@ namespace Reaktion
         [System.Serializable]
         public class TransformElement
         {
-            public Vector3 axis = Vector3.forward;
             public float velocity;
         }
 
@@ -16,7 +15,7 @@ namespace Reaktion
 
         void Update()
         {
-            Vector3 turn = rotation.axis * (rotation.velocity * Time.deltaTime);
+            Vector3 turn = Vector3.forward * (rotation.velocity * Time.deltaTime);
             transform.Rotate(turn.x, turn.y, turn.z);
         }
     }

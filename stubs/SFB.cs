@@ -6,9 +6,8 @@ namespace SFB
 {
     public struct ExtensionFilter
     {
-        public string Name;
         public string[] Extensions;
-        public ExtensionFilter(string filterName, params string[] filterExtensions) { Name = filterName; Extensions = filterExtensions; }
+        public ExtensionFilter(string filterName, params string[] filterExtensions) { Extensions = filterExtensions; }
     }
 
     public static class StandaloneFileBrowser

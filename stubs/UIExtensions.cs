@@ -10,17 +10,12 @@ namespace UnityEngine.UI.Extensions
     }
 
     // Raises pointer enter, exit and submit on the UI object the VR cursor touches.
-    public class VRInputModule : BaseInputModule
+    public class VRInputModule : UIBehaviour
     {
         public static Vector3 cursorPosition;
 
-        public override void Process() { }
-
-        static PointerEventData Data(GameObject target) =>
-            new PointerEventData(EventSystem.current) { pointerEnter = target, position = cursorPosition };
-
-        public static void PointerEnter(GameObject target) => ExecuteEvents.Execute(target, Data(target), ExecuteEvents.pointerEnterHandler);
-        public static void PointerExit(GameObject target) => ExecuteEvents.Execute(target, Data(target), ExecuteEvents.pointerExitHandler);
-        public static void PointerSubmit(GameObject target) => ExecuteEvents.Execute(target, Data(target), ExecuteEvents.submitHandler);
+        public static void PointerEnter(GameObject target) => ExecuteEvents.Execute(target, new PointerEventData(), ExecuteEvents.pointerEnterHandler);
+        public static void PointerExit(GameObject target) => ExecuteEvents.Execute(target, new PointerEventData(), ExecuteEvents.pointerExitHandler);
+        public static void PointerSubmit(GameObject target) => ExecuteEvents.Execute(target, new PointerEventData(), ExecuteEvents.submitHandler);
     }
 }

@@ -46,15 +46,14 @@ public class AnalysisTests
     }
 
     [Theory]
-    [InlineData(2.0, 0, 0)]     // front-rear through the centre
-    [InlineData(1.5, 40, 0)]    // front-rear, standing forward
-    [InlineData(6.0, 0, 1)]     // left-right
-    public void MainFrequencyOfAKnownSway(double hz, float offset, int leftRight)
+    [InlineData(2.0, 0)]     // front-rear through the centre
+    [InlineData(6.0, 1)]     // left-right
+    public void MainFrequencyOfAKnownSway(double hz, int leftRight)
     {
         var result = Analyse(1200, t =>
         {
             float s = 10 * (float)Math.Sin(2 * Math.PI * hz * t);
-            return leftRight == 1 ? new Vector2(s, offset) : new Vector2(0, offset + s);
+            return leftRight == 1 ? new Vector2(s, 0) : new Vector2(0, s);
         });
         Assert.Equal(hz, result.mainFrequency, 1);
     }

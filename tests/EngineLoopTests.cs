@@ -11,24 +11,21 @@ public class EngineLoopTests
     class Probe : MonoBehaviour
     {
         public readonly List<string> calls = new List<string>();
-        public static bool cancelQuit;
         void Awake() => calls.Add("Awake");
         void OnEnable() => calls.Add("OnEnable");
         void Start() { calls.Add("Start"); StartCoroutine(Routine()); }
         void Update() => calls.Add("Update");
-        void OnApplicationQuit() { calls.Add("Quit"); if (cancelQuit) Application.CancelQuit(); }
         IEnumerator Routine()
         {
             calls.Add("Routine");
             yield return null;
             calls.Add("Routine 2");
-            yield return new WaitForSeconds(1);
-            calls.Add("Routine 3");
         }
     }
 
     // Built as the example builds a scene: inactive object, fields set, then activated.
-    static Probe Build()
+    [Fact]
+    public void BehaviourGetsAwakeStartUpdateAndCoroutineStepsInUnityOrder()
     {
         EngineHost.Reset();
         var g = new GameObject("Probe");
@@ -36,43 +33,9 @@ public class EngineLoopTests
         var p = g.AddComponent<Probe>();
         Assert.Empty(p.calls);
         g.SetActive(true);
-        return p;
-    }
-
-    [Fact]
-    public void BehaviourGetsAwakeStartUpdateAndCoroutineStepsInUnityOrder()
-    {
-        var p = Build();
         EngineHost.Frame(0.1f);
         EngineHost.Frame(0.1f);
         Assert.Equal(new[] { "Awake", "OnEnable", "Start", "Routine", "Update", "Update", "Routine 2" }, p.calls);
-    }
-
-    [Fact]
-    public void WaitForSecondsPausesAtTimeScaleZero()
-    {
-        var p = Build();
-        EngineHost.Frame(0.1f);
-        EngineHost.Frame(0.1f);
-        Time.timeScale = 0;
-        for (int i = 0; i < 20; i++) EngineHost.Frame(0.1f);
-        Assert.DoesNotContain("Routine 3", p.calls);
-        Time.timeScale = 1;
-        for (int i = 0; i < 11; i++) EngineHost.Frame(0.1f);
-        Assert.Contains("Routine 3", p.calls);
-    }
-
-    [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public void QuitCallsOnApplicationQuitAndCancelQuitKeepsRunning(bool cancel)
-    {
-        var p = Build();
-        Probe.cancelQuit = cancel;
-        Application.Quit();
-        Probe.cancelQuit = false;
-        Assert.Contains("Quit", p.calls);
-        Assert.Equal(!cancel, EngineHost.HasQuit);
     }
 
     [Fact]

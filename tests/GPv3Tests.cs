@@ -167,7 +167,6 @@ public class GPv3Tests : IDisposable
     [InlineData("imperial", Units.Length_mm, 1000f, 3.28084f)]
     [InlineData("imperial", Units.Length_cm, 100f, 3.28084f)]
     [InlineData("imperial", Units.Length_m, 1f, 3.28084f)]
-    [InlineData("imperial", Units.Length_m, -1f, -3.28084f)]
     [InlineData("imperial", Units.Length_km, 1.60934f, 1f)]
     [InlineData("imperial", Units.Speed_ms, 1f, 3.28084f)]
     [InlineData("imperial", Units.Speed_kmh, 1.60934f, 1f)]

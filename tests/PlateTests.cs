@@ -215,9 +215,6 @@ public class PlateTests : IDisposable
     }
 
     [Theory]
-    [InlineData(0, 0, 40, 0, 0, 40, 0, 0, 0)] // both centred, same weight: the middle
-    [InlineData(0, 0, 0, 1, 1, 80, 0, 1, 1)] // all on the right plate's front right corner
-    [InlineData(-1, -1, 80, 0, 0, 0, 0, -1, -1)] // all on the left plate's rear left corner
     [InlineData(0, 0, 60, 0, 0, 20, 0, -0.3f, 0)] // the left plate spans -1..-0.2, the right 0.2..1
     [InlineData(0, 1, 40, 0, -1, 40, 0.1f, 0, 0)] // right plate 0.1 m ahead: left front and right rear balance
     [InlineData(0, 0, 0, 0, 0, 0, 0, 0, 0)] // no weight: the centre

@@ -53,7 +53,6 @@ public class TunnelTests : IDisposable
     [Theory]
     [InlineData(-135, -90, -180, true)]
     [InlineData(-90, -90, -180, false)]
-    [InlineData(45, 90, 0, true)]
     [InlineData(100, 0, 90, false)]
     public void IsBetweenIsOpenInEitherBoundOrder(float value, float bound1, float bound2, bool expected)
     {

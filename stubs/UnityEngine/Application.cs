@@ -19,18 +19,14 @@ namespace UnityEngine
             get => dataPath_ ?? Path.Combine(Path.GetDirectoryName(exe), Path.GetFileNameWithoutExtension(exe) + "_Data").Replace('\\', '/');
             set => dataPath_ = value;
         }
-        public static string productName { get; set; } = Path.GetFileNameWithoutExtension(exe);
-        public static SystemLanguage systemLanguage { get; set; } = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName switch
-        {
-            "en" => SystemLanguage.English, "fr" => SystemLanguage.French, "de" => SystemLanguage.German, "es" => SystemLanguage.Spanish,
-            "it" => SystemLanguage.Italian, "pt" => SystemLanguage.Portuguese, "nl" => SystemLanguage.Dutch, _ => SystemLanguage.Unknown,
-        };
+        public static string productName { get; } = Path.GetFileNameWithoutExtension(exe);
+        public static SystemLanguage systemLanguage { get; } = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "fr" ? SystemLanguage.French : SystemLanguage.Unknown;
 
         public static void Quit() => EngineHost.Quit();
         public static void CancelQuit() => EngineHost.CancelQuit();
     }
 
-    public enum SystemLanguage { English, French, German, Spanish, Italian, Portuguese, Dutch, Unknown }
+    public enum SystemLanguage { French, Unknown }
 
     public static class Screen
     {

@@ -1,21 +1,19 @@
 // Stand-in for the Unity engine's Input and KeyCode: keys, axes and the mouse are fed by the host
-// through EngineHost between frames (call from the loop's thread). A key goes "down" or "up" for
-// the one frame after the host holds or releases it; a pressed key is released after its frame.
+// through EngineHost between frames (call from the loop's thread). A key goes "down" for the one
+// frame after the host holds it; a pressed key is released after its frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public static class Input
     {
-        internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>(),
-            nextDown = new HashSet<KeyCode>(), nextUp = new HashSet<KeyCode>(), taps = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(),
+            nextDown = new HashSet<KeyCode>(), taps = new HashSet<KeyCode>();
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; internal set; }
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         // As Unity's default input axes, the arrow keys drive Horizontal and Vertical when the
         // host's axis (the stick) is at rest.
@@ -27,7 +25,6 @@ namespace UnityEngine
         internal static void BeginFrame()
         {
             down.Clear(); down.UnionWith(nextDown); nextDown.Clear();
-            up.Clear(); up.UnionWith(nextUp); nextUp.Clear();
         }
         internal static void EndFrame()
         {
@@ -36,7 +33,7 @@ namespace UnityEngine
         }
         internal static void Reset()
         {
-            foreach (var s in new[] { held, down, up, nextDown, nextUp, taps }) s.Clear();
+            foreach (var s in new[] { held, down, nextDown, taps }) s.Clear();
             axes.Clear();
             mousePosition = default;
         }

@@ -23,7 +23,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object o) => (o is null || o is Object) && this == (Object)o;
         public override int GetHashCode() => id;
-        public override string ToString() => $"{name} ({GetType().FullName})";
 
         public static void Destroy(Object o) { if (o) EngineHost.pendingDestroy.Add(o); }
         public static void DestroyImmediate(Object o) => EngineHost.DestroyNow(o);
@@ -40,14 +39,12 @@ namespace UnityEngine
         public bool activeSelf { get; private set; } = true;
         public bool activeInHierarchy => activeSelf && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
 
-        public GameObject() : this("New Game Object") { }
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             transform = new Transform { gameObject = this };
             this.components.Add(transform);
             EngineHost.objects.Add(this);
-            foreach (var t in components) AddComponent(t);
         }
 
         public void SetActive(bool value)
@@ -78,7 +75,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-        public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public T GetComponentInParent<T>()
         {

@@ -61,7 +61,7 @@ namespace UnityEngine
 
         // Input fed by the host between frames; mouse buttons are KeyCode.Mouse0 + n.
         public static void HoldKey(KeyCode k) { if (Input.held.Add(k)) Input.nextDown.Add(k); }
-        public static void ReleaseKey(KeyCode k) { if (Input.held.Remove(k)) Input.nextUp.Add(k); }
+        public static void ReleaseKey(KeyCode k) => Input.held.Remove(k);
         public static void PressKey(KeyCode k) { HoldKey(k); Input.taps.Add(k); }
         public static void SetAxis(string name, float value) => Input.axes[name] = value;
         public static void SetMousePosition(Vector3 position) => Input.mousePosition = position;
@@ -178,9 +178,7 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction { }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
@@ -191,13 +189,13 @@ namespace UnityEngine
         internal Coroutine() { }
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
+    public sealed class WaitForEndOfFrame { }
 
     public class WaitForSecondsRealtime
     {

@@ -16,7 +16,7 @@ namespace UnityEngine
         public int height { get; protected set; }
     }
 
-    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
 
     public class Texture2D : Texture
     {
@@ -29,9 +29,6 @@ namespace UnityEngine
             pixels = new Color[width * height];
         }
 
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
-        public Color[] GetPixels() => (Color[])pixels.Clone();
-        public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
         public void SetPixels(Color[] colors) => Array.Copy(colors, pixels, pixels.Length);
         public void Apply() { }
 

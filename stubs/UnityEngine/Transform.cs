@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's Transform and RectTransform: the hierarchy (parent, ordered
 // children, paths), local and world position/rotation; a RectTransform keeps its anchors and size
-// and computes its rect from its parent's, with no layout pass.
+// and computes its rect (pivot at the centre) from its parent's, with no layout pass.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,7 +16,7 @@ namespace UnityEngine
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
 
-        public Transform parent { get => parent_; set => SetParent(value); }
+        public Transform parent => parent_;
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -44,7 +44,6 @@ namespace UnityEngine
         public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
         public void Rotate(float x, float y, float z) => localRotation = localRotation * Quaternion.Euler(x, y, z);
 
         public Vector3 TransformPoint(Vector3 p)
@@ -102,7 +101,6 @@ namespace UnityEngine
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchoredPosition { get; set; }
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         public Rect rect
         {
             get
@@ -113,7 +111,7 @@ namespace UnityEngine
                     Rect r = p.rect;
                     s += new Vector2((anchorMax.x - anchorMin.x) * r.width, (anchorMax.y - anchorMin.y) * r.height);
                 }
-                return new Rect(-pivot.x * s.x, -pivot.y * s.y, s.x, s.y);
+                return new Rect(-0.5f * s.x, -0.5f * s.y, s.x, s.y);
             }
         }
     }

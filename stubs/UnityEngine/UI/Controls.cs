@@ -14,18 +14,17 @@ namespace UnityEngine.UI
         public virtual void OnPointerExit(PointerEventData eventData) => isPointerInside = false;
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, ISubmitHandler
     {
         public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 
         // A click as the user makes it: invokes onClick when the button is active and interactable.
         public void Press() { if (IsActive() && IsInteractable()) onClick.Invoke(); }
-        public virtual void OnPointerClick(PointerEventData eventData) => Press();
         public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Toggle : Selectable, ISubmitHandler
     {
         public class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
@@ -34,7 +33,6 @@ namespace UnityEngine.UI
 
         // A click as the user makes it: flips isOn when the toggle is active and interactable.
         public void Press() { if (IsActive() && IsInteractable()) isOn = !isOn; }
-        public virtual void OnPointerClick(PointerEventData eventData) => Press();
         public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 
@@ -45,24 +43,23 @@ namespace UnityEngine.UI
         float min, max = 1, val;
         bool whole;
 
-        public float minValue { get => min; set { if (min != value) { min = value; Set(val, true); } } }
-        public float maxValue { get => max; set { if (max != value) { max = value; Set(val, true); } } }
-        public bool wholeNumbers { get => whole; set { if (whole != value) { whole = value; Set(val, true); } } }
-        public virtual float value { get => val; set => Set(value, true); }
+        public float minValue { get => min; set { if (min != value) { min = value; Set(val); } } }
+        public float maxValue { get => max; set { if (max != value) { max = value; Set(val); } } }
+        public bool wholeNumbers { get => whole; set { if (whole != value) { whole = value; Set(val); } } }
+        public virtual float value { get => val; set => Set(value); }
         public float normalizedValue
         {
             get => Mathf.Approximately(min, max) ? 0 : Mathf.InverseLerp(min, max, val);
             set => this.value = Mathf.Lerp(min, max, value);
         }
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
-        protected virtual void Set(float input, bool sendCallback)
+        protected virtual void Set(float input)
         {
             float v = Mathf.Clamp(input, min, max);
             if (whole) v = (float)System.Math.Round(v);
             if (v == val) return;
             val = v;
-            if (sendCallback) onValueChanged.Invoke(v);
+            onValueChanged.Invoke(v);
         }
     }
 }

@@ -4,22 +4,14 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum FontStyle { Normal, Bold }
+    public enum TextAnchor { UpperLeft }
 
-    public class RectOffset
-    {
-        public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-        public int left { get; set; }
-        public int right { get; set; }
-        public int top { get; set; }
-        public int bottom { get; set; }
-    }
+    public class RectOffset { }
 
     public sealed class Canvas : Behaviour
     {
-        public float scaleFactor { get; set; } = 1;
+        public float scaleFactor { get; } = 1;
     }
 }
 
@@ -43,11 +35,7 @@ namespace UnityEngine.UI
         public int resizeTextMaxSize { get; set; } = 40;
     }
 
-    public class Image : MaskableGraphic
-    {
-        float fill = 1;
-        public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
-    }
+    public class Image : MaskableGraphic { }
 
     public class RawImage : MaskableGraphic
     {

@@ -24,20 +24,19 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner { UpperLeft, UpperRight, LowerLeft, LowerRight }
-        public enum Axis { Horizontal, Vertical }
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
+        public enum Corner { UpperLeft }
+        public enum Axis { Horizontal }
+        public enum Constraint { Flexible }
         public Vector2 cellSize { get; set; } = new Vector2(100, 100);
         public Vector2 spacing { get; set; }
         public Corner startCorner { get; set; }
         public Axis startAxis { get; set; }
         public Constraint constraint { get; set; }
-        public int constraintCount { get; set; } = 2;
     }
 
     public class ContentSizeFitter : UIBehaviour
     {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
+        public enum FitMode { Unconstrained, PreferredSize }
         public FitMode horizontalFit { get; set; }
         public FitMode verticalFit { get; set; }
     }
