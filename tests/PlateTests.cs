@@ -52,7 +52,7 @@ public class PlateTests : IDisposable
     // Quits as the program does, asking again until the plates let it, then stops the emulators.
     public void Dispose()
     {
-        Run(3, () => { Application.Quit(); return EngineHost.HasQuit; });
+        DeviceScript.Frames(3, () => { Application.Quit(); return EngineHost.HasQuit; });
         if (plates) Devices("stop", "plates");
         EngineHost.Reset();
         Directory.SetCurrentDirectory(cwd);
@@ -63,44 +63,36 @@ public class PlateTests : IDisposable
 
     static void Near(Vector2 expected, Vector2 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"expected {expected}, got {actual}");
 
-    // Frames at about 60 a second of real time until the condition holds.
-    static bool Run(double seconds, Func<bool> until = null)
-    {
-        var clock = Stopwatch.StartNew();
-        do { EngineHost.Frame(1 / 60f); Thread.Sleep(15); } while (clock.Elapsed.TotalSeconds < seconds && until?.Invoke() != true);
-        return until?.Invoke() ?? true;
-    }
-
     [Fact]
     public void DetectionFindsBothPlatesAndStartsTheirFlow()
     {
         var s = Start();
         EngineHost.Frame(1 / 60f);
         Assert.True(s.staticVRState.Searching.activeSelf);
-        Assert.True(Run(3, StaticVR.IsReady));
+        Assert.True(DeviceScript.Frames(3, StaticVR.IsReady));
         EngineHost.Frame(1 / 60f);
         Assert.True(s.staticVRState.Connected.activeSelf);
         Assert.True(StaticVR.IsFound());
         Assert.False(s.staticVRState.RetryButton.gameObject.activeSelf);
         Assert.Matches("received 0x4e N(.|\n)*received 0x53 S", Log("L"));
-        Assert.True(Run(2, () => StaticVR_Manager.GetRightWeight() == 1200)); // four unloaded corners at 300, no tare yet
+        Assert.True(DeviceScript.Frames(2, () => StaticVR_Manager.GetRightWeight() == 1200)); // four unloaded corners at 300, no tare yet
     }
 
     [Fact]
     public void WithoutPlatesAnOptionalSearchTimesOutAndRetryRestartsIt()
     {
         var s = Start(false, "Optionnal");
-        Run(0.1);
+        DeviceScript.Frames(0.1);
         Assert.True(s.staticVRState.Searching.activeSelf);
         // The search gives up after 15 s; shortened here to keep the test quick.
         const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
         var machine = typeof(ForcePlateDevice_Base).GetField("_stateMachine", hidden).GetValue(s.plates);
         var research = typeof(StateMachine).GetField("_current", hidden).GetValue(machine);
         typeof(StaticVRState_Research).GetField("duration", hidden).SetValue(research, 0.5f);
-        Assert.True(Run(2, () => s.staticVRState.Disconnected.activeSelf));
+        Assert.True(DeviceScript.Frames(2, () => s.staticVRState.Disconnected.activeSelf));
         Assert.False(StaticVR.IsFound());
         s.staticVRState.RetryButton.Press();
-        Run(0.1);
+        DeviceScript.Frames(0.1);
         Assert.True(s.staticVRState.Searching.activeSelf);
     }
 
@@ -110,8 +102,8 @@ public class PlateTests : IDisposable
         var s = Start();
         Load("L", "0 0 0 0");
         Load("R", "0 80 0 0"); // all at the front right corner of the right plate
-        Assert.True(Run(3, () => StaticVR.GetWeight() == 80));
-        Run(0.6);
+        Assert.True(DeviceScript.Frames(3, () => StaticVR.GetWeight() == 80));
+        DeviceScript.Frames(0.6);
         Near(new Vector2(1, 1), StaticVR.GetCoP());
         Near(new Vector2(0.25f, 0.2f), StaticVR.GetRealCoP()); // half the 0.5 x 0.4 m area
         Assert.Equal(Mathf.Sqrt(0.9949f * 0.9949f - 0.1025f), StaticVR.GetRealCoG(1.8f).y, 3);
@@ -122,8 +114,8 @@ public class PlateTests : IDisposable
 
         Load("L", "30 30 10 10");
         Load("R", "30 30 10 10");
-        Assert.True(Run(2, () => StaticVR.GetWeight() == 160));
-        Run(0.1);
+        Assert.True(DeviceScript.Frames(2, () => StaticVR.GetWeight() == 160));
+        DeviceScript.Frames(0.1);
         Near(new Vector2(0, 0.5f), StaticVR.GetCoP()); // 120 of 160 at the front
     }
 
@@ -131,15 +123,15 @@ public class PlateTests : IDisposable
     public void TareStoresTheRawSamplesAsBaselines()
     {
         var s = Start();
-        Assert.True(Run(3, () => StaticVR.GetWeight() == 2400));
+        Assert.True(DeviceScript.Frames(3, () => StaticVR.GetWeight() == 2400));
         Assert.False(StaticVR.HasConsistentWeight());
         s.staticVRFeedback.TareButton.Press();
-        Run(0.1);
+        DeviceScript.Frames(0.1);
         Assert.Equal(0, StaticVR.GetWeight());
         Assert.Contains("\"rightBaseline\":{\"frontLeft\":300.0,\"frontRight\":300.0,\"rearLeft\":300.0,\"rearRight\":300.0}", File.ReadAllText("C:/Solvira/Settings/tare.config"));
         Assert.True(File.Exists(work + "/share/Solvira/SolviraGPv3/devices.settings"));
         Load("R", "300 300 300 350");
-        Assert.True(Run(2, () => StaticVR.GetWeight() == 50));
+        Assert.True(DeviceScript.Frames(2, () => StaticVR.GetWeight() == 50));
     }
 
     [Fact]
@@ -148,11 +140,11 @@ public class PlateTests : IDisposable
         var s = Start();
         Load("L", "0 0 0 0");
         Load("R", "0 0 0 80");
-        Assert.True(Run(3, () => StaticVR.GetWeight() == 80));
-        Run(0.1);
+        Assert.True(DeviceScript.Frames(3, () => StaticVR.GetWeight() == 80));
+        DeviceScript.Frames(0.1);
         Near(new Vector2(1, -1), StaticVR.GetCoP());
         s.staticVRSettings.Sensitivity.value = 50;
-        Run(0.1);
+        DeviceScript.Frames(0.1);
         Near(new Vector2(0.5f, -0.5f), StaticVR.GetCoP());
         Assert.Equal("Sensitivity: 50.00%", s.staticVRSettings.SensitivityText.text);
     }
@@ -161,25 +153,25 @@ public class PlateTests : IDisposable
     public void ALostPlateIsFoundAgainWhenItReturns()
     {
         var s = Start();
-        Assert.True(Run(3, StaticVR.IsReady));
+        Assert.True(DeviceScript.Frames(3, StaticVR.IsReady));
         Devices("kill", "plate_L");
-        Assert.True(Run(6, () => StaticVR_Manager.GetState() == State.ConnectionLost)); // the read times out after 2 s
+        Assert.True(DeviceScript.Frames(6, () => StaticVR_Manager.GetState() == State.ConnectionLost)); // the read times out after 2 s
         EngineHost.Frame(1 / 60f);
         Assert.True(s.staticVRState.Searching.activeSelf);
         Assert.True(StaticVR.IsFound());
         Devices("revive", "plate_L");
         SpinWait.SpinUntil(() => Log("L").LastIndexOf("plate L on") > 0, 3000);
-        Assert.True(Run(3, StaticVR.IsReady));
+        Assert.True(DeviceScript.Frames(3, StaticVR.IsReady));
     }
 
     [Fact]
     public void QuittingStopsTheFlowAndClosesBothPortsFirst()
     {
         var s = Start();
-        Assert.True(Run(3, StaticVR.IsReady));
+        Assert.True(DeviceScript.Frames(3, StaticVR.IsReady));
         Application.Quit();
         Assert.False(EngineHost.HasQuit);
-        Assert.True(Run(3, () => { Application.Quit(); return EngineHost.HasQuit; }));
+        Assert.True(DeviceScript.Frames(3, () => { Application.Quit(); return EngineHost.HasQuit; }));
         Assert.Null(s.plates.GetLeftPlatform());
         Assert.Null(s.plates.GetRightPlatform());
         Assert.EndsWith("received 0x54 T\n", Log("L"));

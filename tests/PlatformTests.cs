@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -35,7 +34,7 @@ public class PlatformTests : IDisposable
     }
 
     static string Log() => File.ReadAllText(devicesDir + "/motionvr.log");
-    static string LastCylinders() { Run(0.1); return Regex.Matches(Log(), @"cylinders (\d+ \d+ \d+ \d+)").Cast<Match>().Last().Groups[1].Value; }
+    static string LastCylinders() { DeviceScript.Frames(0.1); return Regex.Matches(Log(), @"cylinders (\d+ \d+ \d+ \d+)").Cast<Match>().Last().Groups[1].Value; }
 
     // devices.settings written by hand in a fresh settings folder: the platform and the room's ceiling.
     static void Settings(string platform = "motionvr", float ceiling = -1)
@@ -59,26 +58,18 @@ public class PlatformTests : IDisposable
         return s;
     }
 
-    // Frames at about 60 a second of real time (the states time themselves with stopwatches), until the condition holds.
-    static bool Run(double seconds, Func<bool> until = null)
-    {
-        var clock = Stopwatch.StartNew();
-        do { EngineHost.Frame(1 / 60f); Thread.Sleep(15); } while (clock.Elapsed.TotalSeconds < seconds && until?.Invoke() != true);
-        return until?.Invoke() ?? true;
-    }
-
     [Fact]
     public void DetectionSearchesThenInitialisesSlowlyAndRunsAtFullSpeed()
     {
         var s = Start();
-        Run(0.2);
+        DeviceScript.Frames(0.2);
         Assert.True(s.motionVRState.Searching.activeSelf);
         using (new Devices("motionvr"))
         {
-            Assert.True(Run(2, () => s.motionVRState.Initialization.activeSelf));
-            Assert.True(Run(6, () => s.motionVRState.Connected.activeSelf));
+            Assert.True(DeviceScript.Frames(2, () => s.motionVRState.Initialization.activeSelf));
+            Assert.True(DeviceScript.Frames(6, () => s.motionVRState.Connected.activeSelf));
             Assert.True(MotionVR.IsReady());
-            Run(0.1);
+            DeviceScript.Frames(0.1);
             Assert.Matches(@"speed 1311 = 0\.0200\n#\d+ cylinders 40959 40959 40959 40959 .*\n#\d+ speed 65535", Log());
             Assert.DoesNotContain("bad", Log());
         }
@@ -90,7 +81,7 @@ public class PlatformTests : IDisposable
         using (new Devices("motionvr"))
         {
             Start(ceiling: 2.2f);
-            Assert.True(Run(7, MotionVR.IsReady));
+            Assert.True(DeviceScript.Frames(7, MotionVR.IsReady));
             MotionVR.SendModifiers(new LogicalModifiers(1, 0, 0));
             Assert.Equal(0.25f, MotionVR.GetModifiers().Pitch);
             Assert.Equal("34900 34900 47019 47019", LastCylinders()); // pitch forward lowers the front pair
@@ -140,7 +131,7 @@ public class PlatformTests : IDisposable
         using (new Devices("forceseat"))
         {
             var s = Start("motionsystem");
-            Assert.True(Run(2, MotionVR.IsReady));
+            Assert.True(DeviceScript.Frames(2, MotionVR.IsReady));
             s.motionVRSettings.ManualControlToggle.Press();
             EngineHost.HoldKey(KeyCode.UpArrow);
             EngineHost.HoldKey(KeyCode.KeypadMinus);
@@ -164,11 +155,11 @@ public class PlatformTests : IDisposable
         {
             var s = Start("motionsystem");
             s.devicesActivation.activateStaticVROnStart = true;
-            Assert.True(Run(10, () => StaticVR.IsReady() && MotionVR.IsReady()));
+            Assert.True(DeviceScript.Frames(10, () => StaticVR.IsReady() && MotionVR.IsReady()));
             File.WriteAllText(devicesDir + "/plate_L.ctl", "load 600 600 600 600"); // the left foot bears more
             File.WriteAllText(devicesDir + "/plate_R.ctl", "load 300 300 300 300");
             s.motionVRSettings.FlexibleModeToggle.Press();
-            Run(1); // a steady load, past the 0.25 s smoothing
+            DeviceScript.Frames(1); // a steady load, past the 0.25 s smoothing
             var cop = StaticVR_Manager.GetFlexibleModeCoP();
             Assert.True(cop.x < -0.1f);
             Assert.Equal(0.25f * cop.x, MotionVR.GetModifiers().Roll, 3); // y drives pitch, x roll, at the 25 % factors
@@ -178,11 +169,11 @@ public class PlatformTests : IDisposable
             Assert.Equal(1.5f, StaticVR_Manager.GetFlexibleModeSmoothness());
             File.WriteAllText(devicesDir + "/plate_L.ctl", "load 450 450 350 350"); // both feet lean forward
             File.WriteAllText(devicesDir + "/plate_R.ctl", "load 450 450 350 350");
-            Run(0.5);
+            DeviceScript.Frames(0.5);
             float halfway = MotionVR.GetModifiers().Pitch;
             Assert.True(halfway > 0);
-            Assert.True(Run(2, () => MotionVR.GetModifiers().Pitch > halfway + 0.01f));
-            Run(3, () => { Application.Quit(); return EngineHost.HasQuit; }); // the plates' threads end with the program
+            Assert.True(DeviceScript.Frames(2, () => MotionVR.GetModifiers().Pitch > halfway + 0.01f));
+            DeviceScript.Frames(3, () => { Application.Quit(); return EngineHost.HasQuit; }); // the plates' threads end with the program
         }
     }
 
@@ -192,7 +183,7 @@ public class PlatformTests : IDisposable
         using (new Devices("forceseat"))
         {
             Start("motionsystem");
-            Assert.True(Run(2, MotionVR.IsReady));
+            Assert.True(DeviceScript.Frames(2, MotionVR.IsReady));
             var follower = new GameObject("Follower").AddComponent<TransformToMotionMovements>();
             follower.followSurge = true;
             follower.transform.position = new Vector3(0, 0.0375f, 0.035f); // half the heave and surge amplitudes
@@ -213,11 +204,11 @@ public class PlatformTests : IDisposable
         using (new Devices("motionvr"))
         {
             Start();
-            Assert.True(Run(2, () => MotionVR_Manager.IsInitializationInProgress()));
+            Assert.True(DeviceScript.Frames(2, () => MotionVR_Manager.IsInitializationInProgress()));
             Application.Quit();
             Assert.False(EngineHost.HasQuit);
-            Assert.True(Run(9, () => !MotionVR.IsFound()));
-            Run(0.1);
+            Assert.True(DeviceScript.Frames(9, () => !MotionVR.IsFound()));
+            DeviceScript.Frames(0.1);
             Assert.Matches(@"speed 1311 = 0\.0200\n#\d+ cylinders 40958 40958 40958 40958 .*\n#\d+ cylinders 512 512 512 512", Log());
             Application.Quit();
             Assert.True(EngineHost.HasQuit);
@@ -228,11 +219,11 @@ public class PlatformTests : IDisposable
     public void MotionSystemRunsWithForceSeatPMAndGetsLogicalPositions()
     {
         Start("motionsystem");
-        Run(0.3);
+        DeviceScript.Frames(0.3);
         Assert.False(MotionVR.IsReady());
         using (new Devices("forceseat"))
         {
-            Assert.True(Run(2, MotionVR.IsReady));
+            Assert.True(DeviceScript.Frames(2, MotionVR.IsReady));
             MotionVR.SendModifiers(new LogicalModifiers(1, -1, 0.5f));
             var p = ForceSeatMI.LastPosition.Value;
             Assert.Equal((8192, -8192, 4096), (p.pitch, p.roll, p.heave));
@@ -315,10 +306,10 @@ public class PlatformTests : IDisposable
         using (new Devices("forceseat"))
         {
             Start(platform);
-            Run(0.3);
+            DeviceScript.Frames(0.3);
             Application.Quit();
             Assert.Equal(!found, EngineHost.HasQuit);
-            Run(0.1);
+            DeviceScript.Frames(0.1);
             Application.Quit();
             Assert.True(EngineHost.HasQuit);
         }

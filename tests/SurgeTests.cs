@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Solvira.Device.Platform;
 using Solvira.Device.Platform.Internal;
 using Solvira.Device.Platform.Internal.MotionVRPlus;
@@ -25,12 +23,7 @@ public class SurgeTests : IClassFixture<SurgeTests.Controller>, IDisposable
     // What the emulator reported since the test began.
     string Received() => Log().Substring(logStart);
 
-    static bool Until(Func<bool> done, double seconds = 3)
-    {
-        var end = DateTime.Now.AddSeconds(seconds);
-        while (!done() && DateTime.Now < end) { EngineHost.Frame(1 / 60f); Thread.Sleep(15); }
-        return done();
-    }
+    static bool Until(Func<bool> done, double seconds = 3) => DeviceScript.Frames(seconds, done);
 
     // The scene with only the surge device activated, as DevicesActivation's flags allow.
     void Start()
