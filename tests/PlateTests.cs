@@ -159,6 +159,7 @@ public class PlateTests : IDisposable
         EngineHost.Frame(1 / 60f);
         Assert.True(s.staticVRState.Searching.activeSelf);
         Assert.True(StaticVR.IsFound());
+        DeviceScript.Frames(3); // the search on the silent port times out after 2 s and frees it
         Devices("revive", "plate_L");
         SpinWait.SpinUntil(() => Log("L").LastIndexOf("plate L on") > 0, 3000);
         Assert.True(DeviceScript.Frames(3, StaticVR.IsReady));
@@ -169,9 +170,19 @@ public class PlateTests : IDisposable
     {
         var s = Start();
         Assert.True(DeviceScript.Frames(3, StaticVR.IsReady));
-        Application.Quit();
-        Assert.False(EngineHost.HasQuit);
-        Assert.True(DeviceScript.Frames(3, () => { Application.Quit(); return EngineHost.HasQuit; }));
+        DeviceScript.Frames(0.5); // the plates' own threads start their flow
+        var errors = new StringWriter();
+        TextWriter console = Console.Error;
+        Console.SetError(errors);
+        try
+        {
+            Application.Quit();
+            Assert.False(EngineHost.HasQuit);
+            Assert.True(DeviceScript.Frames(3, () => { Application.Quit(); return EngineHost.HasQuit; }));
+            Thread.Sleep(2500); // the plates' last read times out after 2 s
+        }
+        finally { Console.SetError(console); }
+        Assert.Equal("", errors.ToString());
         Assert.Null(s.plates.GetLeftPlatform());
         Assert.Null(s.plates.GetRightPlatform());
         Assert.EndsWith("received 0x54 T\n", Log("L"));

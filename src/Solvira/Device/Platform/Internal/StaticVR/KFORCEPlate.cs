@@ -103,6 +103,8 @@ namespace Solvira.Device.Platform.Internal.StaticVR {
                 if (!StaticVR_Manager.IsShutdownInProgress()) {
                     GameConsole.LogException($"[StaticVR - {_side}] Unexpected {e.GetType()} catched on thread", e, true);
                 }
+            } catch (TimeoutException) when (StaticVR_Manager.IsShutdownInProgress()) {
+                // The last read after the stop command finds no data when the plates close.
             } catch (Exception e) {
                 GameConsole.LogException($"[StaticVR - {_side}] Unexpected {e.GetType()} catched on thread", e, true);
             }

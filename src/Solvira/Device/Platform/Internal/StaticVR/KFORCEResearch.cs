@@ -180,9 +180,10 @@ namespace Solvira.Device.Platform.Internal.StaticVR {
 
         public void Close() {
             if (_thread != null) {
-                // Close can be called from the search thread itself, in which case Abort ends that
-                // thread.
-                _thread.Abort();
+                // Close can be called from the search thread itself, which is not aborted: it still
+                // has to close the port and leave the search list, and returns on its own after.
+                if (_thread != System.Threading.Thread.CurrentThread)
+                    _thread.Abort();
                 _thread = null;
             }
 
