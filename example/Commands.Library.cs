@@ -27,9 +27,10 @@ static partial class Program
         };
         Commands["hashlist"] = a =>
         {
-            string listing = new Hasher().HashSynchronous(a[1]).ToFileString();
+            HashFile hash = new Hasher().HashSynchronous(a[1]);
+            string listing = hash.ToFileString();
             File.WriteAllText(a[2], listing);
-            Console.WriteLine($"{listing.Count(c => c == '\n')} entries written to {a[2]}, read back whole: {Hasher.ExtractFromFile(a[2])?.ToFileString() == listing}");
+            Console.WriteLine($"{1 + ((hash as HashDirectory)?.CountFilesAndDirectories() ?? 0)} entries written to {a[2]}, read back whole: {Hasher.ExtractFromFile(a[2])?.ToFileString() == listing}");
         };
         Commands["updatetasks"] = a =>
         {

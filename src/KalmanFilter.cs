@@ -64,9 +64,8 @@ public class KalmanFilter{
         SetProcessNoise(process_noise);
         SetConfidenceMesure(confidence_mesure);
 
-        // Observation matrix keeps x, y and z and drops w, but Correct only feeds a measurement in
-        // x, so y and z are pulled toward zero on each correction.
-        H = Scale(new Vector4(1, 1, 1, 0));
+        // Observation matrix: Correct only feeds a measurement in x, so only x is observed.
+        H = Scale(new Vector4(1, 0, 0, 0));
 
         // Without an explicit start time, the first Predict measures dt from construction, so a
         // long gap before the first sample yields a large first step.
@@ -120,7 +119,7 @@ public class KalmanFilter{
 	/// <param name="measurement">Mesure de la donnée.</param>
     public Vector4 Correct(float measurement)
     {
-        // Only x carries the measurement; y, z and w are set to zero and compared against H * X.
+        // Only x carries the measurement; H drops y, z and w from the comparison.
         Vector4 M       = new Vector4(measurement, 0, 0, 0);
         // Innovation
         Vector4 Y       = M - H * X;

@@ -58,6 +58,10 @@ public class GPv3Tests : IDisposable
         {
             Assert.Equal(5, GPv3.GetValue<int>("sessionDuration"));
             Assert.Equal(1.5f, GPv3.GetValue<float>("scrollingSpeed"));
+            // The values the files hold, given again: no change.
+            GPv3.SetValue("sessionDuration", 5);
+            GPv3.SetValue("scrollingSpeed", 1.5f);
+            GPv3.SetValue("duration", 0f);
             GPv3.SetValue("sessionDuration", 10);
             GPv3.SetValue("sessionDuration", 10);
             GPv3.SetValue("duration", 12.5f);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -53,8 +54,9 @@ public class LibraryTests
         string root = Folder(Enumerable.Range(0, 200).Select(i => $"d{i % 7}/e{i % 3}/f{i}=x{i}").ToArray());
         var tree = (HashDirectory)new Hasher().HashSynchronous(root);
         string listing = tree.ToFileString();
-        File.WriteAllText(root + ".listing", listing);
-        Assert.Equal(listing, Hasher.ExtractFromFile(root + ".listing").ToFileString());
+        // The start's command writes the listing and reads it back; hash bytes may hold '\n'.
+        typeof(Program).GetMethod("AddLibraryCommands", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null); // as Main does
+        Assert.Equal($"229 entries written to {root}.listing, read back whole: True", Printed(() => Program.Execute($"hashlist {root} {root}.listing")));
         Assert.Equal(listing, Hasher.ExtractFromString(listing, Encoding.Unicode).ToFileString());
         Assert.Equal(200 + 7 + 21, tree.CountFilesAndDirectories());
         Directory.Delete(root, true);
@@ -92,11 +94,23 @@ public class LibraryTests
             float output = filter.Apply(measure, time = start.AddMilliseconds(50 * i));
             if (i > 50) { noise += (measure - 10) * (measure - 10); error += (output - 10) * (output - 10); }
         }
-        Assert.True(error < noise * 0.7, $"error {error}, noise {noise}");
+        Assert.True(error < noise, $"error {error}, noise {noise}"); // only x is observed: it follows changes, so it smooths less
         Vector4 ahead = filter.PredictWithoutChange(time.AddMilliseconds(50));
         Assert.Equal(ahead, filter.PredictWithoutChange(time.AddMilliseconds(50)));
         Assert.Equal(ahead, filter.Predict(time.AddMilliseconds(50)));
         Assert.InRange(filter.Correct(10).x, 9.8f, 10.2f);
+    }
+
+    [Theory]
+    [InlineData(Model.CONSTANT_VELOCITY)]
+    [InlineData(Model.CONSTANT_ACCELERATION)]
+    [InlineData(Model.CONSTANT_JERK)]
+    public void KalmanFollowsARampWithNoLastingLag(Model model)
+    {
+        DateTime time = new DateTime(2000, 1, 1);
+        var filter = new KalmanFilter(new Vector4(), model, initTime: time);
+        for (int i = 0; i <= 24; i++) filter.Apply(2 * i, time = time.AddMilliseconds(50));
+        Assert.Equal(50, filter.PredictWithoutChange(time.AddMilliseconds(50)).x, 1);
     }
 
     [Theory]
@@ -196,20 +210,27 @@ public class LibraryTests
         EngineHost.Reset();
     }
 
-    [Fact]
-    public void DebugLogPrintsTheFormattedLine()
+    // What the action prints on the console, without the last line end.
+    static string Printed(Action action)
     {
         var output = new StringWriter();
         TextWriter console = Console.Out;
         Console.SetOut(output);
-        try
+        try { action(); }
+        finally { Console.SetOut(console); }
+        return output.ToString().TrimEnd('\n');
+    }
+
+    [Fact]
+    public void DebugLogPrintsTheFormattedLine()
+    {
+        string printed = Printed(() =>
         {
             LorreNix.Debugger.Debug.Log("opened", "Menu", DebugType.EVENT);
             LorreNix.Debugger.Debug.LogError("lost", "Plate");
-        }
-        finally { Console.SetOut(console); }
-        Assert.Equal(new[] { "<color=#21669b><b>[EVENT]</b></color> Menu : opened", "<color=#ff0000>Plate : lost</color>", "" },
-            output.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.None));
+        });
+        Assert.Equal(new[] { "<color=#21669b><b>[EVENT]</b></color> Menu : opened", "<color=#ff0000>Plate : lost</color>" },
+            printed.Split(new[] { Environment.NewLine }, StringSplitOptions.None));
     }
 
     [Fact]

@@ -50,6 +50,16 @@ public class TunnelTests : IDisposable
         Assert.Contains(expected, Screens());
     }
 
+    [Fact]
+    public void ASecondReversalDuringTheFirstTurnsItBack()
+    {
+        StartTunnel();
+        Frames(70);
+        for (int i = 0; i < 2; i++) { EngineHost.PressKey(KeyCode.R); Frames(30); }
+        Frames(40);
+        Assert.Contains("speed 1,", Screens());
+    }
+
     [Theory]
     [InlineData(-135, -90, -180, true)]
     [InlineData(-90, -90, -180, false)]

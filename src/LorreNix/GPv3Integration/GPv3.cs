@@ -299,7 +299,7 @@ namespace LorreNix.GPv3Integration
             if (!ExistsAsParameter(parameterKey))
                 throw new InvalidParameterException($"The key {parameterKey} doesn't exist.");
 
-            if (!Equals(s_parameters[parameterKey].value, value))
+            if (HasChanged(s_parameters[parameterKey].value, value))
             {
                 s_parameters[parameterKey].value = value;
                 OnParameterValueChanged?.Invoke(parameterKey);
@@ -311,7 +311,7 @@ namespace LorreNix.GPv3Integration
             if (!ExistsAsResult(resultKey))
                 throw new InvalidParameterException($"The key {resultKey} doesn't exist.");
 
-            if (!Equals(s_result[resultKey].@default, value))
+            if (HasChanged(s_result[resultKey].@default, value))
             {
                 s_result[resultKey].@default = value;
                 OnResultValueChanged?.Invoke(resultKey);
@@ -331,6 +331,17 @@ namespace LorreNix.GPv3Integration
         private static bool ExistsAsParameter(string parameterKey)
         {
             return s_parameters.ContainsKey(parameterKey);
+        }
+
+        /// <summary>
+        /// Values read from the JSON files are long or double: the stored value is converted to the
+        /// new value's type before they are compared.
+        /// </summary>
+        private static bool HasChanged(object stored, object value)
+        {
+            if (stored is IConvertible && value is IConvertible)
+                stored = System.Convert.ChangeType(stored, value.GetType());
+            return !Equals(stored, value);
         }
 
         private static bool ExistsAsResult(string resultKey)
