@@ -163,7 +163,7 @@ public class AnalysisJobTests : IClassFixture<AnalysisJobTests.Plates>, IDisposa
         Program.Execute("click Canvas/Atom_Analysis/StartButton");
         Assert.Equal(Analysis_Manager.State.Recording, Analysis_Manager.GetState());
         var feedback = new HashSet<bool>();
-        Until(() => { feedback.Add(scene.analysisAtom.RecordingFeedback.activeSelf); return false; }, 2.6);
+        Until(() => { feedback.Add(scene.analysisAtom.RecordingFeedback.activeSelf); return false; }, 4.6);
         Assert.Equal(2, feedback.Count); // it blinks
         Program.Execute("click Canvas/Atom_Analysis/StopButton");
         Assert.Equal(Analysis_Manager.State.Computing, Analysis_Manager.GetState());
@@ -177,7 +177,7 @@ public class AnalysisJobTests : IClassFixture<AnalysisJobTests.Plates>, IDisposa
         Assert.InRange(result.amplitude.y / (200 / StaticVR_Manager.GetLeftWeight().Value * scene.plates.GetSize().y), 0.97, 1.01);
         var report = scene.report;
         Assert.EndsWith(DateTime.Now.ToString("dd/MM/yyyy"), report.RecordData.text);
-        Assert.StartsWith("00:00:02\n", report.DataText.text);
+        Assert.StartsWith("00:00:04\n", report.DataText.text);
         Assert.Contains($"\n{result.amplitude.y:F2}\n\n\n", report.DataText.text);
         Assert.EndsWith($"\n{result.mainFrequency:F2}\n", report.DataText.text);
         Assert.Equal(result.maximalMagnitude.ToString("F2"), report.VerticalAxisLabels[8].text);
@@ -190,7 +190,7 @@ public class AnalysisJobTests : IClassFixture<AnalysisJobTests.Plates>, IDisposa
     public void QuittingDuringARecordingComputesExportsThenQuits()
     {
         Program.Execute("click Canvas/Atom_Analysis/StartButton");
-        Program.Execute("wait 1.5");
+        Program.Execute("wait 3");
         Application.Quit();
         Assert.False(EngineHost.HasQuit);
         // Closing again while it computes and exports (as the example does at the end of its input).

@@ -36,6 +36,9 @@ start_emulator() { # name port
   (cd "$dir" && exec python3 -u "$here"/$cmd >>"$dir/$1.log" 2>&1) &
   echo $! >"$dir/$1.pid"
   echo "$2" >"$dir/$1.port"
+  # Returns once the emulator holds its end open: what is sent before would be lost.
+  local pty; pty=$(readlink -f "$dir/COM$2")
+  for _ in $(seq 100); do readlink /proc/$!/fd/* 2>/dev/null | grep -qx "$pty" && break; sleep 0.05; done
 }
 
 stop_pid() {

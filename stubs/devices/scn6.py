@@ -3,7 +3,8 @@ Written from SCN6_SocketCommunication (src/Solvira/Device/Platform/Internal/Moti
 command line, one reply line "OK <command> POS <position>" (or "ERR <command>" when refused):
   INIT | SPEED <n> (100..7500 counts/s) | MOVE <n> (-7000..0 counts, 0 home) | STOP | CLOSE <0|1>
 The simulated actuator moves toward the last MOVE target at the last SPEED; STOP and CLOSE hold it
-where it is. Reports on stdout each line received with its reply, and the position while it moves.
+where it is. Reports on stdout each line received with its reply (before sending it), and the
+position while it moves.
 Control file ./scn6.ctl (cwd is $DEVICES_DIR): "refuse" answers ERR to every command, "answer" (or
 no file) answers normally. Position, target and speed are kept in ./scn6.state, so a revived
 emulator finds the actuator where the lost link left it (devices.sh start removes it).
@@ -65,5 +66,5 @@ while True:
         line = line.decode(errors="replace").strip()
         if line:
             reply = answer(line)
-            os.write(fd, (reply + "\n").encode())
             print("received %s -> %s" % (line, reply))
+            os.write(fd, (reply + "\n").encode())
