@@ -87,13 +87,37 @@ public class AnalysisTests
         Assert.Equal(computed, result.mainFrequency > 0);
     }
 
-    [Fact]
-    public void CancellingTheSaveDialogEndsTheExport()
+    // The scene with no device activated, for the report alone.
+    static Scene ReportScene()
     {
         EngineHost.Reset();
         var scene = Scene.Build(new string[0]);
         scene.devicesActivation.activateStaticVROnStart = scene.devicesActivation.activateMotionVROnStart = scene.devicesActivation.activateMotionVRPlusOnStart = false;
         Program.Execute("wait 0.05");
+        return scene;
+    }
+
+    [Fact]
+    public void ReportShowsARecordOfMoreThanThreeAndAHalfMinutes()
+    {
+        var scene = ReportScene();
+        var result = Analyse(64, t => new Vector2(0, (float)t));
+        result.duration = 220.2f; // a record lasts up to 300 s
+        string pdf = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf");
+        SFB.StandaloneFileBrowser.Answer = (title, folder, name, filters) => pdf;
+        try
+        {
+            scene.analysis.computedResultCallback(result);
+            Assert.StartsWith("00:03:40\n", scene.report.DataText.text);
+            Assert.True(DeviceScript.Frames(5, () => scene.analysis.QuitAllowed(true)));
+        }
+        finally { SFB.StandaloneFileBrowser.Answer = null; File.Delete(pdf); EngineHost.Reset(); }
+    }
+
+    [Fact]
+    public void CancellingTheSaveDialogEndsTheExport()
+    {
+        var scene = ReportScene();
         string asked = null;
         SFB.StandaloneFileBrowser.Answer = (title, folder, name, filters) => { asked = name; return ""; };
         try { scene.analysis.computedResultCallback(Analyse(64, t => new Vector2(0, (float)t))); }

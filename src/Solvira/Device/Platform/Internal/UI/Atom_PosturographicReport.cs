@@ -144,7 +144,7 @@ namespace Solvira.Device.Platform.Internal.UI
 
             // Duration in seconds converted to ticks (10^7 per second); e.g. 75.4 s prints
             // 00:01:15.
-            System.TimeSpan t = new System.TimeSpan(Mathf.RoundToInt(result.duration * 10000000));
+            System.TimeSpan t = new System.TimeSpan((long)System.Math.Round(result.duration * 10000000d));
             string answer = string.Format("{0:D2}:{1:D2}:{2:D2}", t.Hours, t.Minutes, t.Seconds);
 
             // Line order and blank lines must match the fixed labels laid out beside this text on
