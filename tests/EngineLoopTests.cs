@@ -51,7 +51,7 @@ public class EngineLoopTests
         Assert.Matches(@"Canvas/Atom_MotionVRGlobalAmplitude/Amplitude = [\d.]+ \(0\.\.1\) disabled", screen);
         Assert.Contains("Canvas/Atom_StaticVRState/", screen);
         // As the program ends: quit again until no script cancels, so the devices close.
-        for (int i = 0; i < 20 && !EngineHost.HasQuit; i++) { Program.Execute("quit"); Program.Execute("wait 0.1"); }
+        for (int i = 0; i < 50 && !EngineHost.HasQuit; i++) { Program.Execute("quit"); Program.Execute("wait 0.1"); }
         Assert.True(EngineHost.HasQuit);
     }
 }

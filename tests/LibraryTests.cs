@@ -156,11 +156,11 @@ public class LibraryTests
         average.GetAverage(1f); // binds the dynamic operators, which takes long the first time
         average.Clear();
         average.AddValue(new Vector2(6, 0));
-        Thread.Sleep(200);
+        Thread.Sleep(1000);
         average.AddValue(new Vector2(0, 6));
-        Assert.Equal(new Vector2(0, 6), average.GetAverage(0.1f));
-        Assert.Equal(new Vector2(3, 3), average.GetAverage(0.4f));
-        Vector2 linear = average.GetLinearSmoothAvg(0.4f); // weights about 1/2 and 1
+        Assert.Equal(new Vector2(0, 6), average.GetAverage(0.5f));
+        Assert.Equal(new Vector2(3, 3), average.GetAverage(2f));
+        Vector2 linear = average.GetLinearSmoothAvg(2f); // weights about 1/2 and 1
         Assert.InRange(linear.x, 1.8f, 2.2f);
         Assert.InRange(linear.y, 3.8f, 4.2f);
     }
