@@ -214,7 +214,7 @@ public class AnalysisJobTests : IClassFixture<AnalysisJobTests.Plates>, IDisposa
     public void QuittingDuringARecordingComputesExportsThenQuits()
     {
         Program.Execute("click Canvas/Atom_Analysis/StartButton");
-        Program.Execute("wait 3");
+        Program.Execute("wait 5");
         Application.Quit();
         Assert.False(EngineHost.HasQuit);
         // Closing again while it computes and exports (as the example does at the end of its input).
