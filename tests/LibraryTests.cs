@@ -243,7 +243,8 @@ public class LibraryTests
         Assert.True(SpinWait.SpinUntil(controller.IsRunning, 1000));
         controller.StopThread();
         Assert.True(thread.Join(1000));
-        Assert.True(controller.StartThread(() => throw new InvalidOperationException("test error"), () => callbacks++).Join(1000));
+        controller.StartThread(() => throw new InvalidOperationException("test error"), () => callbacks++);
+        Assert.True(SpinWait.SpinUntil(() => callbacks == 2, 1000));
         Assert.True(controller.StartThread(() => { }, () => callbacks++).Join(1000));
         Assert.Equal(3, callbacks);
         Assert.False(controller.IsRunning());

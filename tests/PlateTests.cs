@@ -170,7 +170,7 @@ public class PlateTests : IDisposable
     {
         var s = Start();
         Assert.True(DeviceScript.Frames(3, StaticVR.IsReady));
-        DeviceScript.Frames(0.5); // the plates' own threads start their flow
+        Assert.True(DeviceScript.Frames(3, () => Log("L").Contains("P\nreceived 0x53 S") && Log("R").Contains("P\nreceived 0x53 S"))); // the plates' own threads start their flow
         var errors = new StringWriter();
         TextWriter console = Console.Error;
         Console.SetError(errors);

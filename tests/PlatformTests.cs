@@ -159,6 +159,7 @@ public class PlatformTests : IDisposable
             File.WriteAllText(devicesDir + "/plate_L.ctl", "load 600 600 600 600"); // the left foot bears more
             File.WriteAllText(devicesDir + "/plate_R.ctl", "load 300 300 300 300");
             s.motionVRSettings.FlexibleModeToggle.Press();
+            Assert.True(DeviceScript.Frames(5, () => StaticVR_Manager.GetFlexibleModeCoP().x < -0.1f));
             DeviceScript.Frames(1); // a steady load, past the 0.25 s smoothing
             var cop = StaticVR_Manager.GetFlexibleModeCoP();
             Assert.True(cop.x < -0.1f);
@@ -169,9 +170,8 @@ public class PlatformTests : IDisposable
             Assert.Equal(1.5f, StaticVR_Manager.GetFlexibleModeSmoothness());
             File.WriteAllText(devicesDir + "/plate_L.ctl", "load 450 450 350 350"); // both feet lean forward
             File.WriteAllText(devicesDir + "/plate_R.ctl", "load 450 450 350 350");
-            DeviceScript.Frames(0.5);
+            Assert.True(DeviceScript.Frames(5, () => MotionVR.GetModifiers().Pitch > 0));
             float halfway = MotionVR.GetModifiers().Pitch;
-            Assert.True(halfway > 0);
             Assert.True(DeviceScript.Frames(2, () => MotionVR.GetModifiers().Pitch > halfway + 0.01f));
             DeviceScript.Frames(3, () => { Application.Quit(); return EngineHost.HasQuit; }); // the plates' threads end with the program
         }
