@@ -74,7 +74,7 @@ public class PlateTests : IDisposable
         Assert.True(s.staticVRState.Connected.activeSelf);
         Assert.True(StaticVR.IsFound());
         Assert.False(s.staticVRState.RetryButton.gameObject.activeSelf);
-        Assert.Matches("received 0x4e N(.|\n)*received 0x53 S", Log("L"));
+        Assert.True(DeviceScript.Frames(2, () => System.Text.RegularExpressions.Regex.IsMatch(Log("L"), "received 0x4e N(.|\n)*received 0x53 S")));
         Assert.True(DeviceScript.Frames(2, () => StaticVR_Manager.GetRightWeight() == 1200)); // four unloaded corners at 300, no tare yet
     }
 

@@ -69,8 +69,7 @@ public class PlatformTests : IDisposable
             Assert.True(DeviceScript.Frames(2, () => s.motionVRState.Initialization.activeSelf));
             Assert.True(DeviceScript.Frames(6, () => s.motionVRState.Connected.activeSelf));
             Assert.True(MotionVR.IsReady());
-            DeviceScript.Frames(0.1);
-            Assert.Matches(@"speed 1311 = 0\.0200\n#\d+ cylinders 40959 40959 40959 40959 .*\n#\d+ speed 65535", Log());
+            Assert.True(DeviceScript.Frames(2, () => Regex.IsMatch(Log(), @"speed 1311 = 0\.0200\n#\d+ cylinders 40959 40959 40959 40959 .*\n#\d+ speed 65535")));
             Assert.DoesNotContain("bad", Log());
         }
     }
@@ -208,8 +207,7 @@ public class PlatformTests : IDisposable
             Application.Quit();
             Assert.False(EngineHost.HasQuit);
             Assert.True(DeviceScript.Frames(9, () => !MotionVR.IsFound()));
-            DeviceScript.Frames(0.1);
-            Assert.Matches(@"speed 1311 = 0\.0200\n#\d+ cylinders 40958 40958 40958 40958 .*\n#\d+ cylinders 512 512 512 512", Log());
+            Assert.True(DeviceScript.Frames(2, () => Regex.IsMatch(Log(), @"speed 1311 = 0\.0200\n#\d+ cylinders 40958 40958 40958 40958 .*\n#\d+ cylinders 512 512 512 512")));
             Application.Quit();
             Assert.True(EngineHost.HasQuit);
         }
@@ -307,6 +305,7 @@ public class PlatformTests : IDisposable
         {
             Start(platform);
             DeviceScript.Frames(0.3);
+            Assert.True(DeviceScript.Frames(3, () => MotionVR.IsFound() == found));
             Application.Quit();
             Assert.Equal(!found, EngineHost.HasQuit);
             DeviceScript.Frames(0.1);
