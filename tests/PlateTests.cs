@@ -225,6 +225,27 @@ public class PlateTests : IDisposable
     {
         var settings = new ForcePlateDevice_Base.PlatformSetting { platformSize = new Vector2(0.2f, 0.4f), platformSpace = new Vector2(0.3f, spaceY) };
         Near(new Vector2(x, y), settings.ComputeCoP(new Vector2(lx, ly), lw, new Vector2(rx, ry), rw));
+        Near(new Vector2(x, y), settings.GetCoP(new Vector2(lx, ly), lw, new Vector2(rx, ry), rw));
+    }
+
+    [Fact]
+    public void SamplesBlendByTheirDatesToTheMillisecond()
+    {
+        var date = new DateTime(2026, 12, 14, 9, 30, 0);
+        var first = new TickInformation(date, 0, 100, 0, 0, 0);
+        var second = new TickInformation(date.AddMilliseconds(4), 0, 200, 0, 0, 0);
+        Assert.Equal(150, TickInformation.DateLerp(first, second, date.AddMilliseconds(2)).frontLeft, 3);
+    }
+
+    [Fact]
+    public void SamplesAreReadWhileThePlateThreadAddsAndDropsThem()
+    {
+        var samples = new KFORCEPlate.SimpleSmoothing();
+        var old = new TickInformation(DateTime.Now.AddSeconds(-30), 0, 1, 1, 1, 1); // dropped as soon as it is added
+        var clock = Stopwatch.StartNew();
+        var plate = new Thread(() => { while (clock.ElapsedMilliseconds < 500) samples.AddTickInformation(old); });
+        plate.Start();
+        while (plate.IsAlive) samples.GetRawTickInformation();
     }
 
     // A device that reads a set weight, in place of the plates.

@@ -49,11 +49,11 @@ public class PlatformTests : IDisposable
     }
 
     // The example's scene with only the platform activated.
-    static Scene Start(string platform = "motionvr", float ceiling = -1)
+    static Scene Start(string platform = "motionvr", float ceiling = -1, string usage = "Needed")
     {
         EngineHost.Reset();
         Settings(platform, ceiling);
-        var s = Scene.Build(new string[0]);
+        var s = Scene.Build(new[] { "--usage", usage });
         s.devicesActivation.activateStaticVROnStart = s.devicesActivation.activateMotionVRPlusOnStart = false;
         return s;
     }
@@ -183,9 +183,12 @@ public class PlatformTests : IDisposable
         {
             Start("motionsystem");
             Assert.True(DeviceScript.Frames(2, MotionVR.IsReady));
+            var rig = new GameObject("Rig").transform;
+            rig.position = new Vector3(0, 1, 2); // the origin made for the follower stands at its parent's
             var follower = new GameObject("Follower").AddComponent<TransformToMotionMovements>();
+            follower.transform.SetParent(rig, false);
             follower.followSurge = true;
-            follower.transform.position = new Vector3(0, 0.0375f, 0.035f); // half the heave and surge amplitudes
+            follower.transform.localPosition = new Vector3(0, 0.0375f, 0.035f); // half the heave and surge amplitudes
             follower.transform.rotation = Quaternion.Euler(6, 0, -3);    // half the pitch, a quarter of the roll
             EngineHost.Frame(0.1f);
             EngineHost.Frame(0.1f);
@@ -195,6 +198,19 @@ public class PlatformTests : IDisposable
             Assert.Equal(0.125f, sent.Heave, 3);
             Assert.Equal(0.5f, MotionVRPlus_Manager.GetDataToSend().Surge, 3);
         }
+    }
+
+    [Fact]
+    public void WithoutAnOptionalPlatformTheFlexibleModeDrivesNothing()
+    {
+        Start("none", usage: "Optionnal");
+        MotionVR_Manager.FlexibleModeEnabled = true;
+        var errors = new StringWriter();
+        TextWriter console = Console.Error;
+        Console.SetError(errors);
+        try { EngineHost.Frame(0.1f); }
+        finally { Console.SetError(console); }
+        Assert.DoesNotContain("Exception", errors.ToString());
     }
 
     [Fact]

@@ -102,6 +102,16 @@ public class SurgeTests : IClassFixture<SurgeTests.Controller>, IDisposable
     }
 
     [Fact]
+    public void ReopeningTheLinkClosesTheOldOneFirstAndKeepsTheNew()
+    {
+        Start();
+        Assert.StartsWith("OK INIT", scene.surge.OpenSCN6(9).Result);
+        Assert.Matches("received CLOSE 1 .*\n.*received INIT ", Received());
+        MotionVRPlus.SendSurge(0.3f);
+        Assert.True(Until(() => Received().Contains("received MOVE -2100 ")));
+    }
+
+    [Fact]
     public void QuitClosesTheLinkBeforeTheProgramEnds()
     {
         Start();

@@ -75,12 +75,11 @@ namespace Solvira.Device.Platform
         }
 
         /// <summary>
-        /// The hash stays reference based while Equals compares values, so equal instances may hash
-        /// differently.
+        /// The hash follows the values that Equals compares.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Surge.GetHashCode() ^ Speed.GetHashCode();
         }
 
         public override bool Equals(object obj)

@@ -195,11 +195,12 @@ namespace Solvira.Device.Platform.Internal
             _logicalModifiersFromInputs = GetModifiersFromInputs();
             if (CurrentDynamicPlatformDevice)
                 CurrentDynamicPlatformDevice.Update();
+            else
+                return;
 
             if (FlexibleModeEnabled)
             {
-                // Both continuous modes assume a device exists; CurrentDynamicPlatformDevice is
-                // not null-checked inside these branches.
+                // Both continuous modes drive the device checked above.
                 Instance._wantedModifier = CurrentDynamicPlatformDevice.ApplyFactors(GetModifiersFromStaticVR());
                 LogicalModifiers toSend = GetLogicalModifierToSend();
                 CurrentDynamicPlatformDevice.Send(toSend);

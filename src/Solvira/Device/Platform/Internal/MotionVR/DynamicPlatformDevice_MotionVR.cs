@@ -66,8 +66,8 @@ namespace Solvira.Device.Platform.Internal.MotionVR {
             hexStrings.Add("55");
             hexStrings.Add("00");
             try {
-                SendHexToMotionVR(hexStrings.ToArray());
-                LorreNix.GameConsole.Log("[MotionVR] Initialized with speed : " + speedCoefficient, string.Empty, MotionVR_Manager.Verbose);
+                if (SendHexToMotionVR(hexStrings.ToArray()))
+                    LorreNix.GameConsole.Log("[MotionVR] Initialized with speed : " + speedCoefficient, string.Empty, MotionVR_Manager.Verbose);
             } catch (Exception e) {
                 LorreNix.GameConsole.LogException("[MotionVR] Initialization exception", e, true);
                 throw new CommunicationException("Can't send initialisation string (" + e.Message + ")");
@@ -135,8 +135,8 @@ namespace Solvira.Device.Platform.Internal.MotionVR {
             hexStrings.Add("00");
 
             try {
-                SendHexToMotionVR(hexStrings.ToArray());
-                MotionVR_Manager.SetSentLogicalModifiers(modifiers);
+                if (SendHexToMotionVR(hexStrings.ToArray()))
+                    MotionVR_Manager.SetSentLogicalModifiers(modifiers);
             } catch (Exception e) {
                 throw new CommunicationException("Can't send data string (" + e.Message + ")");
             }

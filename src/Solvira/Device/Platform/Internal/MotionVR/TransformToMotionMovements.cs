@@ -21,7 +21,7 @@ namespace Solvira.Device.Platform.Internal.MotionVR
             if (origin == null)
             {
                 GameObject newOrigin = new GameObject(gameObject.name + "_Origin");
-                newOrigin.transform.SetParent(transform.parent);
+                newOrigin.transform.SetParent(transform.parent, false);
                 origin = newOrigin.transform;
             }
         }

@@ -149,7 +149,7 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
 
         /// <summary>
         /// Returns null when no port name contains "COM"+index. Note that "COM1" also matches
-        /// "COM10". Any open link is closed first.
+        /// "COM10". Any open link is closed first, and its close awaited.
         /// </summary>
         internal Task<string> OpenSCN6(UInt16 portIndex)
         {
@@ -160,7 +160,7 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
             }
 
             if (_scn6 != null)
-                CloseSCN6(true);
+                CloseSCN6(true).Wait();
 
             _scn6 = new SCN6_SocketCommunication();
 

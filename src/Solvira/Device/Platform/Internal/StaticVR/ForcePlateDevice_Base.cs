@@ -59,10 +59,10 @@ namespace Solvira.Device.Platform.Internal.StaticVR
 				float rightDelta, float rightWeight,
 				float size, float totalSpace)
 			{
-				// Below 2 units of combined weight the axis returns 0, which becomes -1 after the
-				// remap in GetCoP, not the centre.
+				// Below 2 units of combined weight the axis returns 0.5, which becomes the centre
+				// after the remap in GetCoP.
 				if (leftWeight + rightWeight < 2)
-					return 0;
+					return 0.5f;
 
 				// Left plate occupies [0, size/total]. Example: size 0.4, space 0.2, so the total
 				// is 0.6 and left delta 1 gives 0.667.

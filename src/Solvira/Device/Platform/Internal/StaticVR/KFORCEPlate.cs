@@ -26,7 +26,7 @@ namespace Solvira.Device.Platform.Internal.StaticVR {
         private DateTime _lastWakeUpSent;
 
         private Thread _thread;
-        private int _previousTick;
+        private int _previousTick = -1;
         private DateTime? _previousDateTime;
 
         private SimpleSmoothing smoothingClass = new SimpleSmoothing();
@@ -110,13 +110,14 @@ namespace Solvira.Device.Platform.Internal.StaticVR {
             }
 
             // Only reached after the loop ends or an exception; the port is closed and released
-            // here so it can be reopened.
-            if (_serialPort != null && _serialPort.IsOpen) {
+            // here so it can be reopened. Close may clear the field meanwhile: its port is read once.
+            SerialPort serialPort = _serialPort;
+            if (serialPort != null && serialPort.IsOpen) {
                 StopDataFlow();
 
-                _serialPort.DiscardInBuffer();
-                _serialPort.DiscardOutBuffer();
-                _serialPort.Close();
+                serialPort.DiscardInBuffer();
+                serialPort.DiscardOutBuffer();
+                serialPort.Close();
                 _serialPort = null;
             }
 
@@ -297,19 +298,24 @@ namespace Solvira.Device.Platform.Internal.StaticVR {
 
             public SimpleSmoothing() : base() { }
 
+            // The plate's thread adds samples while the main thread reads them: both hold the list's lock.
             public override void AddTickInformation(TickInformation tickInformation) {
-                _tickInformations.Add(tickInformation);
+                lock (_tickInformations) {
+                    _tickInformations.Add(tickInformation);
 
-                // Keeps about 20 seconds of samples, removing only from the oldest end.
-                while (_tickInformations.Count > 0 && _tickInformations[0].GetAge().TotalSeconds > 20.0f)
-                    _tickInformations.RemoveAt(0);
+                    // Keeps about 20 seconds of samples, removing only from the oldest end.
+                    while (_tickInformations.Count > 0 && _tickInformations[0].GetAge().TotalSeconds > 20.0f)
+                        _tickInformations.RemoveAt(0);
+                }
             }
 
             public override TickInformation GetRawTickInformation() {
-                if (_tickInformations.Count == 0)
-                    return new TickInformation();
+                lock (_tickInformations) {
+                    if (_tickInformations.Count == 0)
+                        return new TickInformation();
 
-                return _tickInformations[_tickInformations.Count - 1] ?? new TickInformation();
+                    return _tickInformations[_tickInformations.Count - 1] ?? new TickInformation();
+                }
             }
 
             /// <summary>

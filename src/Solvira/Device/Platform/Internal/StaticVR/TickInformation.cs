@@ -91,11 +91,11 @@ namespace Solvira.Device.Platform.Internal.StaticVR
 
         public TickInformation(List<string> hexList, ref int previousTick, ref DateTime previousDate)
         {
-            // On the first frame previousTick is still -1. It is seeded here from ticks, which is
-            // still 0 at this point, and the date is seeded with now.
+            // On the first frame previousTick is still -1. It is seeded here from the frame's own
+            // ticks, and the date is seeded with now.
             if (previousTick == -1)
             {
-                previousTick = ticks;
+                previousTick = GetValueFromInformation(hexList, 3, 2);
                 previousDate = DateTime.Now;
             }
             ticks = GetValueFromInformation(hexList, 3, 2);
@@ -230,8 +230,9 @@ namespace Solvira.Device.Platform.Internal.StaticVR
             DateTime dateTick2 = tickInformation2.GetDate();
 
             // InverseLerp clamps, so a date outside the two ticks returns the nearest sample
-            // rather than extrapolating. Equal dates give 0.
-            float delta = UnityEngine.Mathf.InverseLerp(dateTick1.Ticks, dateTick2.Ticks, dateWithLatency.Ticks);
+            // rather than extrapolating. Equal dates give 0. Ticks are counted from the first date,
+            // so the float keeps sub-millisecond precision.
+            float delta = UnityEngine.Mathf.InverseLerp(0, dateTick2.Ticks - dateTick1.Ticks, dateWithLatency.Ticks - dateTick1.Ticks);
 
             return Lerp(tickInformation1, tickInformation2, delta);
         }
