@@ -4,7 +4,8 @@ using System;
 using System.Security.Cryptography;
 
 /// <summary>
-/// A directory whose hash is the SHA-256 of its children's hashes concatenated in name order.
+/// A directory whose hash is the SHA-256 of its children's names and hashes concatenated in name
+/// order, so renaming a child changes it.
 /// </summary>
 public class HashDirectory : HashFile
 {
@@ -158,7 +159,7 @@ public class HashDirectory : HashFile
     {
         // An empty directory hashes zero bytes, so all empty directories share one hash whatever
         // their names.
-        byte[] concatenatedChildHash = _children.Select(child => child.Hash.ToList()).Aggregate(new List<byte>(),
+        byte[] concatenatedChildHash = _children.Select(child => System.Text.Encoding.UTF8.GetBytes(child.Name).Concat(child.Hash).ToList()).Aggregate(new List<byte>(),
          (concatenation, next) =>
          {
              concatenation.AddRange(next);

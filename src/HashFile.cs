@@ -17,9 +17,9 @@ public class HashFile
     {
         public int Compare(HashFile a, HashFile b)
         {
-            // Ordinal string comparison per CompareTo, so ordering and duplicate detection are
-            // culture-sensitive.
-            return a._name.CompareTo(b._name);
+            // Ordinal comparison, so ordering and duplicate detection are the same in every
+            // culture.
+            return string.CompareOrdinal(a._name, b._name);
         }
     }
     public ReadOnlyCollection<byte> Hash { get { return Array.AsReadOnly(_hash); } }
@@ -33,10 +33,10 @@ public class HashFile
     {
         _name = fileInfo.Name;
 
-        // The file is opened with FileMode.Open and the default access, and one that cannot be
-        // opened throws.
+        // The file is only read, so a read-only file or one another process writes can be
+        // hashed; one that cannot be opened throws.
         using (SHA256 hasher = SHA256.Create())
-        using (FileStream stream = fileInfo.Open(FileMode.Open))
+        using (FileStream stream = fileInfo.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
         {
             stream.Position = 0;
 

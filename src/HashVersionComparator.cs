@@ -42,8 +42,8 @@ public static class HashVersionComparator
             return tasks;
         }
 
-        // Shortcut if they are the same
-        if (oldHashFile.Hash.SequenceEqual(newHashFile.Hash))
+        // Shortcut if they are the same and of one kind (an empty file and an empty folder hash alike)
+        if (oldHashFile.Hash.SequenceEqual(newHashFile.Hash) && (oldHashFile is HashDirectory) == (newHashFile is HashDirectory))
         {
             return tasks;
         }

@@ -27,41 +27,46 @@ public class Hasher
 
     public async Task<HashFile> Hash(string path)
     {
-        // The lock is not released if an exception is thrown, so after a failure this instance
-        // refuses every later call.
+        // The lock is released in the finally, so a failure leaves this instance usable.
         if (_isLocked)
         {
             throw new LockException("The hasher is already hashing something, create another hasher, if you want to hash two things simultaneously.");
         }
 
         _isLocked = true;
-        _hashedSize = 0;
-
-        IO.FileAttributes attributes = IO.File.GetAttributes(path);
-        bool isDirectory = attributes.HasFlag(IO.FileAttributes.Directory);
-
-        // The whole tree is walked once for sizes before hashing, so progress has a total to
-        // divide by.
-        _totalHashSize = isDirectory ? GetDirectorySize(new IO.DirectoryInfo(path)) : new IO.FileInfo(path).Length;
-
-        HashFile hashFile = null;
-        // Hashing runs on a worker thread while Progress is read from elsewhere; the long size
-        // fields are updated without synchronization.
-        await Task.Run(() =>
+        try
         {
-            if(isDirectory)
+            _hashedSize = 0;
+
+            IO.FileAttributes attributes = IO.File.GetAttributes(path);
+            bool isDirectory = attributes.HasFlag(IO.FileAttributes.Directory);
+
+            // The whole tree is walked once for sizes before hashing, so progress has a total to
+            // divide by.
+            _totalHashSize = isDirectory ? GetDirectorySize(new IO.DirectoryInfo(path)) : new IO.FileInfo(path).Length;
+
+            HashFile hashFile = null;
+            // Hashing runs on a worker thread while Progress is read from elsewhere; the long size
+            // fields are updated without synchronization.
+            await Task.Run(() =>
             {
-                hashFile = DoHashDirectory(new IO.DirectoryInfo(path));
-            }
-            else
-            {
-                hashFile = DoHashFile(new IO.FileInfo(path));
-            }
-        });
+                if(isDirectory)
+                {
+                    hashFile = DoHashDirectory(new IO.DirectoryInfo(path));
+                }
+                else
+                {
+                    hashFile = DoHashFile(new IO.FileInfo(path));
+                }
+            });
 
 
-        _isLocked = false;
-        return hashFile;
+            return hashFile;
+        }
+        finally
+        {
+            _isLocked = false;
+        }
     }
 
     public HashFile HashSynchronous(string path)
@@ -72,26 +77,32 @@ public class Hasher
         }
 
         _isLocked = true;
-        _hashedSize = 0;
-
-        IO.FileAttributes attributes = IO.File.GetAttributes(path);
-        bool isDirectory = attributes.HasFlag(IO.FileAttributes.Directory);
-
-        _totalHashSize = isDirectory ? GetDirectorySize(new IO.DirectoryInfo(path)) : new IO.FileInfo(path).Length;
-
-        HashFile hashFile = null;
-        if (isDirectory)
+        try
         {
-            hashFile = DoHashDirectory(new IO.DirectoryInfo(path));
+            _hashedSize = 0;
+
+            IO.FileAttributes attributes = IO.File.GetAttributes(path);
+            bool isDirectory = attributes.HasFlag(IO.FileAttributes.Directory);
+
+            _totalHashSize = isDirectory ? GetDirectorySize(new IO.DirectoryInfo(path)) : new IO.FileInfo(path).Length;
+
+            HashFile hashFile = null;
+            if (isDirectory)
+            {
+                hashFile = DoHashDirectory(new IO.DirectoryInfo(path));
+            }
+            else
+            {
+                hashFile = DoHashFile(new IO.FileInfo(path));
+            }
+
+
+            return hashFile;
         }
-        else
+        finally
         {
-            hashFile = DoHashFile(new IO.FileInfo(path));
+            _isLocked = false;
         }
-
-
-        _isLocked = false;
-        return hashFile;
     }
 
     public static HashFile ExtractFromFile(string filePath)
@@ -168,15 +179,15 @@ public class Hasher
 
 
                 string name = string.Empty;
-                // The name is read up to the next tab, so names cannot contain tabs and take at
-                // least one character.
+                // The name is read up to the next tab or the end of input, so names cannot contain
+                // tabs and take at least one character.
                 do
                 {
                     keyChar = (char)streamReader.Read();
                     position++;
 
                     name += keyChar;
-                } while ((ushort)streamReader.Peek() != '\t');
+                } while ((ushort)streamReader.Peek() != '\t' && !streamReader.EndOfStream);
 
                 streamReader.Read(); // consume tabulation
 
@@ -193,8 +204,7 @@ public class Hasher
                 {
                     HashDirectory newHashDirectory = new HashDirectory(name, hash);
 
-                    // Only depth 0 directories become roots; a depth 0 file with an empty stack
-                    // throws and ends the read.
+                    // Only depth 0 entries become roots, with no parent to be added to.
                     if (depth > 0)
                     {
                         currentDirectoryStack.Peek().AddChildWithoutUpdatingHash(newHashDirectory);
@@ -212,7 +222,10 @@ public class Hasher
                 else
                 {
                     HashFile newHashFile = new HashFile(name, hash);
-                    currentDirectoryStack.Peek().AddChildWithoutUpdatingHash(newHashFile);
+                    if (depth > 0)
+                    {
+                        currentDirectoryStack.Peek().AddChildWithoutUpdatingHash(newHashFile);
+                    }
 
                     if (extracted == null)
                     {

@@ -34,14 +34,14 @@ public class LibraryTests
     {
         string root = Folder(
             "old/same.txt=s", "old/changed.txt=1", "old/gone.txt=g", "old/sub/deep/keep.txt=k", "old/sub/deep/edit.txt=1",
-            "old/fileToFolder=f", "old/folderToFile/x.txt=x", "old/oldFolder/y.txt=y",
+            "old/fileToFolder=f", "old/folderToFile/x.txt=x", "old/oldFolder/y.txt=y", "old/renamed/a.txt=r",
             "new/same.txt=s", "new/changed.txt=2", "new/fresh.txt=n", "new/sub/deep/keep.txt=k", "new/sub/deep/edit.txt=2",
-            "new/fileToFolder/z.txt=z", "new/folderToFile=f", "new/newFolder/w.txt=w");
+            "new/fileToFolder/z.txt=z", "new/folderToFile=f", "new/newFolder/w.txt=w", "new/renamed/b.txt=r");
         var tasks = HashVersionComparator.GetUpdateTasks(new Hasher().HashSynchronous(root + "/old"), new Hasher().HashSynchronous(root + "/new"));
         Assert.Equal(new[]
         {
-            @"Delete False old\fileToFolder", @"Delete False old\gone.txt", @"Delete True old\folderToFile", @"Delete True old\oldFolder",
-            @"Download False new\folderToFile", @"Download False new\fresh.txt", @"Download True new\fileToFolder", @"Download True new\newFolder",
+            @"Delete False old\fileToFolder", @"Delete False old\gone.txt", @"Delete False old\renamed\a.txt", @"Delete True old\folderToFile", @"Delete True old\oldFolder",
+            @"Download False new\folderToFile", @"Download False new\fresh.txt", @"Download False new\renamed\b.txt", @"Download True new\fileToFolder", @"Download True new\newFolder",
             @"Update False old\changed.txt", @"Update False old\sub\deep\edit.txt",
         }, tasks.Select(t => $"{t.Work} {t.IsDirectory} {t.Path}").OrderBy(t => t, StringComparer.Ordinal));
         Directory.Delete(root, true);
@@ -59,6 +59,9 @@ public class LibraryTests
         Assert.Equal($"229 entries written to {root}.listing, read back whole: True", Printed(() => Program.Execute($"hashlist {root} {root}.listing")));
         Assert.Equal(listing, Hasher.ExtractFromString(listing, Encoding.Unicode).ToFileString());
         Assert.Equal(200 + 7 + 21, tree.CountFilesAndDirectories());
+        // A single file's listing, and one cut off in a name.
+        Assert.Equal($"1 entries written to {root}.listing, read back whole: True", Printed(() => Program.Execute($"hashlist {root}/d0/e0/f0 {root}.listing")));
+        Assert.True(Task.Run(() => Hasher.ExtractFromString("dname", Encoding.Unicode)).Wait(5000));
         Directory.Delete(root, true);
         File.Delete(root + ".listing");
     }
@@ -73,7 +76,8 @@ public class LibraryTests
         await Assert.ThrowsAsync<LockException>(() => hasher.Hash(root));
         HashFile first = await running;
         Assert.Equal(1, hasher.Progress);
-        Assert.Equal(first.Hash, hasher.HashSynchronous(root).Hash);
+        using (File.Open(Path.Combine(root, "big.bin"), FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite)) // as a writer holds it
+            Assert.Equal(first.Hash, hasher.HashSynchronous(root).Hash);
         Assert.Equal(1, hasher.Progress);
         Directory.Delete(root, true);
     }
