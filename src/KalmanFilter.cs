@@ -251,8 +251,8 @@ public class KalmanFilter{
         else
             return process_noise * new Matrix4x4(new Vector4(Mathf.Pow(dt,7) / 42, Mathf.Pow(dt,6) / 30, 0.05f * Mathf.Pow(dt,5), 0.125f * Mathf.Pow(dt,4)),
                                                  new Vector4(Mathf.Pow(dt,6) / 30, 0.05f * Mathf.Pow(dt,5), 0.125f * Mathf.Pow(dt,4), Mathf.Pow(dt,3) / 6),
-                                                 new Vector4(0.05f * Mathf.Pow(dt,5), 0.125f * Mathf.Pow(dt,4), Mathf.Pow(dt,3) / 6, Mathf.Pow(dt,3) * 0.5f),
-                                                 new Vector4(0.125f * Mathf.Pow(dt,4), Mathf.Pow(dt,3) / 6, Mathf.Pow(dt,3) * 0.5f, dt));
+                                                 new Vector4(0.05f * Mathf.Pow(dt,5), 0.125f * Mathf.Pow(dt,4), Mathf.Pow(dt,3) / 3, 0.5f * dt * dt),
+                                                 new Vector4(0.125f * Mathf.Pow(dt,4), Mathf.Pow(dt,3) / 6, 0.5f * dt * dt, dt));
     }
 
 	/// <summary>

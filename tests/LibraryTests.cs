@@ -131,6 +131,22 @@ public class LibraryTests
             Assert.Equal(10f * n / (n + 1), filter.Apply(10, start), 4);
     }
 
+    class Covariance : KalmanFilter
+    {
+        public Covariance(Model model) : base(new Vector4(), model) { }
+        public Matrix4x4 Q(float dt) => ComputeCovarianceProcess(dt);
+    }
+
+    [Fact]
+    public void KalmanJerkNoiseExtendsTheAccelerationNoise()
+    {
+        // The noise enters at the highest derivative, so from the velocity on the jerk model's
+        // covariance is the acceleration model's.
+        Matrix4x4 jerk = new Covariance(Model.CONSTANT_JERK).Q(0.5f), acceleration = new Covariance(Model.CONSTANT_ACCELERATION).Q(0.5f);
+        for (int i = 0; i < 9; i++)
+            Assert.Equal(acceleration[i / 3, i % 3], jerk[i / 3 + 1, i % 3 + 1], 6);
+    }
+
     [Fact]
     public void KalmanWaitHoldsTheLastMeasure()
     {
