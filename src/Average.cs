@@ -84,7 +84,7 @@ public class Average<T>
                 Debug.LogError(e.Message + " - Trying to acess the value at " + (_values.Count - i - 1) + " from an array of length " + _values.Count + " - " + count);
             }
         }
-        // With no values coefficientSum is 0, so this divides by zero.
-        return (T)((dynamic)sum / coefficientSum);
+        // With no values coefficientSum is 0 and the default value is returned.
+        return coefficientSum == 0f ? default(T) : (T)((dynamic)sum / coefficientSum);
     }
 }

@@ -73,6 +73,7 @@ public class TimeScaledAverage<T> : Average<T>
             divider += coef;
             result += coef * (dynamic)_values[index];
         }
-        return (dynamic)result / divider;
+        // With no sample in the window the default value is returned, as Average does with no values.
+        return divider == 0f ? default(T) : (dynamic)result / divider;
     }
 }

@@ -175,6 +175,8 @@ public class LibraryTests
         average.AddValue(new Vector2());
         average.GetAverage(1f); // binds the dynamic operators, which takes long the first time
         average.Clear();
+        Assert.Equal(new Vector2(), average.GetAverage(2f)); // no sample: the default value
+        Assert.Equal(new Vector2(), average.GetAverage());
         average.AddValue(new Vector2(6, 0));
         Thread.Sleep(1000);
         average.AddValue(new Vector2(0, 6));
