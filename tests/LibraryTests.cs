@@ -34,14 +34,14 @@ public class LibraryTests
     {
         string root = Folder(
             "old/same.txt=s", "old/changed.txt=1", "old/gone.txt=g", "old/sub/deep/keep.txt=k", "old/sub/deep/edit.txt=1",
-            "old/fileToFolder=f", "old/folderToFile/x.txt=x", "old/oldFolder/y.txt=y",
+            "old/fileToFolder=f", "old/folderToFile/x.txt=x", "old/oldFolder/y.txt=y", "old/renamed/a.txt=r",
             "new/same.txt=s", "new/changed.txt=2", "new/fresh.txt=n", "new/sub/deep/keep.txt=k", "new/sub/deep/edit.txt=2",
-            "new/fileToFolder/z.txt=z", "new/folderToFile=f", "new/newFolder/w.txt=w");
+            "new/fileToFolder/z.txt=z", "new/folderToFile=f", "new/newFolder/w.txt=w", "new/renamed/b.txt=r");
         var tasks = HashVersionComparator.GetUpdateTasks(new Hasher().HashSynchronous(root + "/old"), new Hasher().HashSynchronous(root + "/new"));
         Assert.Equal(new[]
         {
-            @"Delete False old\fileToFolder", @"Delete False old\gone.txt", @"Delete True old\folderToFile", @"Delete True old\oldFolder",
-            @"Download False new\folderToFile", @"Download False new\fresh.txt", @"Download True new\fileToFolder", @"Download True new\newFolder",
+            @"Delete False old\fileToFolder", @"Delete False old\gone.txt", @"Delete False old\renamed\a.txt", @"Delete True old\folderToFile", @"Delete True old\oldFolder",
+            @"Download False new\folderToFile", @"Download False new\fresh.txt", @"Download False new\renamed\b.txt", @"Download True new\fileToFolder", @"Download True new\newFolder",
             @"Update False old\changed.txt", @"Update False old\sub\deep\edit.txt",
         }, tasks.Select(t => $"{t.Work} {t.IsDirectory} {t.Path}").OrderBy(t => t, StringComparer.Ordinal));
         Directory.Delete(root, true);
@@ -59,6 +59,9 @@ public class LibraryTests
         Assert.Equal($"229 entries written to {root}.listing, read back whole: True", Printed(() => Program.Execute($"hashlist {root} {root}.listing")));
         Assert.Equal(listing, Hasher.ExtractFromString(listing, Encoding.Unicode).ToFileString());
         Assert.Equal(200 + 7 + 21, tree.CountFilesAndDirectories());
+        // A single file's listing, and one cut off in a name.
+        Assert.Equal($"1 entries written to {root}.listing, read back whole: True", Printed(() => Program.Execute($"hashlist {root}/d0/e0/f0 {root}.listing")));
+        Assert.True(Task.Run(() => Hasher.ExtractFromString("dname", Encoding.Unicode)).Wait(5000));
         Directory.Delete(root, true);
         File.Delete(root + ".listing");
     }
@@ -73,7 +76,8 @@ public class LibraryTests
         await Assert.ThrowsAsync<LockException>(() => hasher.Hash(root));
         HashFile first = await running;
         Assert.Equal(1, hasher.Progress);
-        Assert.Equal(first.Hash, hasher.HashSynchronous(root).Hash);
+        using (File.Open(Path.Combine(root, "big.bin"), FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite)) // as a writer holds it
+            Assert.Equal(first.Hash, hasher.HashSynchronous(root).Hash);
         Assert.Equal(1, hasher.Progress);
         Directory.Delete(root, true);
     }
@@ -127,6 +131,22 @@ public class LibraryTests
             Assert.Equal(10f * n / (n + 1), filter.Apply(10, start), 4);
     }
 
+    class Covariance : KalmanFilter
+    {
+        public Covariance(Model model) : base(new Vector4(), model) { }
+        public Matrix4x4 Q(float dt) => ComputeCovarianceProcess(dt);
+    }
+
+    [Fact]
+    public void KalmanJerkNoiseExtendsTheAccelerationNoise()
+    {
+        // The noise enters at the highest derivative, so from the velocity on the jerk model's
+        // covariance is the acceleration model's.
+        Matrix4x4 jerk = new Covariance(Model.CONSTANT_JERK).Q(0.5f), acceleration = new Covariance(Model.CONSTANT_ACCELERATION).Q(0.5f);
+        for (int i = 0; i < 9; i++)
+            Assert.Equal(acceleration[i / 3, i % 3], jerk[i / 3 + 1, i % 3 + 1], 6);
+    }
+
     [Fact]
     public void KalmanWaitHoldsTheLastMeasure()
     {
@@ -155,6 +175,8 @@ public class LibraryTests
         average.AddValue(new Vector2());
         average.GetAverage(1f); // binds the dynamic operators, which takes long the first time
         average.Clear();
+        Assert.Equal(new Vector2(), average.GetAverage(2f)); // no sample: the default value
+        Assert.Equal(new Vector2(), average.GetAverage());
         average.AddValue(new Vector2(6, 0));
         Thread.Sleep(1000);
         average.AddValue(new Vector2(0, 6));
