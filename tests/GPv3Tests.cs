@@ -66,6 +66,7 @@ public class GPv3Tests : IDisposable
             GPv3.SetValue("sessionDuration", 10);
             GPv3.SetValue("duration", 12.5f);
             Assert.Equal(10, GPv3.GetValue<int>("sessionDuration"));
+            Assert.Equal(10, GPv3.GetParameterTuple("sessionDuration").Value);
             Assert.Equal(new[] { "sessionDuration", "duration" }, changed);
             Assert.Equal("Session duration", GPv3.GetName("sessionDuration"));
             Assert.Equal(Units.Speed_kmh, GPv3.GetUnit("scrollingSpeed"));

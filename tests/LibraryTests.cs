@@ -200,8 +200,10 @@ public class LibraryTests
         var input = new UnblockingInput();
         EngineHost.HoldKey(KeyCode.LeftControl);
         EngineHost.HoldKey(KeyCode.S);
+        EngineHost.HoldKey(KeyCode.JoystickButton3);
         EngineHost.Frame(0.02f);
         Assert.True(input.IsControlPressed() && input.GetKeyDown(KeyCode.S)); // down for the whole frame
+        Assert.True(input.GetKeyDown(KeyCode.JoystickButton3)); // key codes are not contiguous
         Assert.True(input.GetKeyDown(KeyCode.S));
         EngineHost.ReleaseKey(KeyCode.S);
         EngineHost.Frame(0.02f);
@@ -210,27 +212,22 @@ public class LibraryTests
         EngineHost.Reset();
     }
 
-    // What the action prints on the console, without the last line end.
-    static string Printed(Action action)
+    // What the action prints on the console (or its error output), without the last line end.
+    static string Printed(Action action, bool errors = false)
     {
         var output = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(output);
+        TextWriter console = errors ? Console.Error : Console.Out;
+        if (errors) Console.SetError(output); else Console.SetOut(output);
         try { action(); }
-        finally { Console.SetOut(console); }
+        finally { if (errors) Console.SetError(console); else Console.SetOut(console); }
         return output.ToString().TrimEnd('\n');
     }
 
     [Fact]
     public void DebugLogPrintsTheFormattedLine()
     {
-        string printed = Printed(() =>
-        {
-            LorreNix.Debugger.Debug.Log("opened", "Menu", DebugType.EVENT);
-            LorreNix.Debugger.Debug.LogError("lost", "Plate");
-        });
-        Assert.Equal(new[] { "<color=#21669b><b>[EVENT]</b></color> Menu : opened", "<color=#ff0000>Plate : lost</color>" },
-            printed.Split(new[] { Environment.NewLine }, StringSplitOptions.None));
+        Assert.Equal("<color=#21669b><b>[EVENT]</b></color> Menu : opened", Printed(() => LorreNix.Debugger.Debug.Log("opened", "Menu", DebugType.EVENT)));
+        Assert.Equal("Error: <color=#ff0000>Plate : lost</color>", Printed(() => LorreNix.Debugger.Debug.LogError("lost", "Plate"), true));
     }
 
     [Fact]

@@ -154,18 +154,22 @@ public class TunnelTests : IDisposable
     [InlineData("reorder", false, true, false)]
     [InlineData("deactivate", true, true, true)]
     [InlineData("deactivate", true, false, false)]
+    [InlineData("remove", true, true, true)] // the count check switched off
+    [InlineData("remove", true, false, true)]
+    [InlineData("remove", false, true, true)]
     public void LayoutGroupRefreshesWhenItsChildrenChange(string change, bool ids, bool activations, bool expected)
     {
         var g = new GameObject("Group");
         var group = g.AddComponent<Group>();
         group.childIDChanged = ids; group.childActivationStateChanged = activations;
         var a = new GameObject("A").transform; a.SetParent(g.transform);
-        new GameObject("B").transform.SetParent(g.transform);
+        var b = new GameObject("B").transform; b.SetParent(g.transform);
         Frames(2);
         int refreshes = group.refreshes;
         if (change == "add") new GameObject("C").transform.SetParent(g.transform);
         if (change == "reorder") a.SetAsLastSibling();
         if (change == "deactivate") a.gameObject.SetActive(false);
+        if (change == "remove") { group.childCountChanged = false; b.SetParent(null); }
         Frames(1);
         Assert.Equal(expected ? refreshes + 1 : refreshes, group.refreshes);
         Assert.Null(g.GetComponent<VerticalLayoutGroup>());

@@ -18,6 +18,7 @@ namespace LorreNix
         /// Set by every constructor and shared by all instances.
         /// </summary>
         private static int s_keycodeCount = 0;
+        private static readonly KeyCode[] s_keycodes = (KeyCode[])Enum.GetValues(typeof(KeyCode));
 
         private long lastUpdateTime = 0;
         private List<KeyCode> s_pressed = new List<KeyCode>();
@@ -42,7 +43,7 @@ namespace LorreNix
 
                 for (int i = 0; i < s_keycodeCount; i++)
                 {
-                    KeyCode key = ((KeyCode)i);
+                    KeyCode key = s_keycodes[i];
 
                     // Reads Input.GetKey directly, so the UI holding the pointer does not hide key
                     // state from this class.

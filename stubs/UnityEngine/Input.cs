@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's Input and KeyCode: keys, axes and the mouse are fed by the host
 // through EngineHost between frames (call from the loop's thread). A key goes "down" for the one
-// frame after the host holds it; a pressed key is released after its frame.
+// frame after the host holds it; a pressed key is released after its frame. KeyCode has Unity's values.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -41,15 +41,15 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None, Backspace, Tab, Return, Escape, Space, Delete, Insert, Home, End, PageUp, PageDown,
-        UpArrow, DownArrow, RightArrow, LeftArrow,
-        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Keypad0, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
+        None, Backspace = 8, Tab, Return = 13, Escape = 27, Space = 32, Delete = 127, Insert = 277, Home, End, PageUp, PageDown,
+        UpArrow = 273, DownArrow, RightArrow, LeftArrow,
+        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
         KeypadPeriod, KeypadDivide, KeypadMultiply, KeypadMinus, KeypadPlus, KeypadEnter,
-        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        Mouse0, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
+        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
+        Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
         JoystickButton0, JoystickButton1, JoystickButton2, JoystickButton3, JoystickButton4,
         JoystickButton5, JoystickButton6, JoystickButton7, JoystickButton8, JoystickButton9,
         JoystickButton10, JoystickButton11, JoystickButton12, JoystickButton13, JoystickButton14,

@@ -60,7 +60,7 @@ namespace LorreNix.Debugger
 
             formatted += log + "</color>";
 
-            UnityEngine.Debug.Log(formatted);
+            UnityEngine.Debug.LogError(formatted);
         }
 
         /// <summary>

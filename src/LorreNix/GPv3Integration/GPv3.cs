@@ -152,8 +152,8 @@ namespace LorreNix.GPv3Integration
             if (!ExistsAsParameter(parameterKey))
                 throw new InvalidParameterException($"The key {parameterKey} doesn't exist.");
 
-            // This returns the declared default, not the current value.
-            return new KeyValuePair<string, object>(parameterKey, s_parameters[parameterKey].@default);
+            // The current value, falling back to the default, as GetParameterTuples exports it.
+            return new KeyValuePair<string, object>(parameterKey, s_parameters[parameterKey].value);
         }
 
         internal static KeyValuePair<string, object> GetResultTuple(string resultKey)

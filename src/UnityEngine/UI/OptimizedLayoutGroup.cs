@@ -92,8 +92,8 @@ namespace UnityEngine.UI
         /// </summary>
         protected virtual bool NeedARefresh()
         {
-            // A count mismatch is checked first, which also keeps the loops below from indexing
-            // past transform.childCount.
+            // A count mismatch is checked first; with that check off, a child gone from the end
+            // counts as a change in the loops below.
             if(childCountChanged && childIDAndActivations.Count != transform.childCount)
                 return true;
 
@@ -102,7 +102,7 @@ namespace UnityEngine.UI
             {
                 for (int iChild = 0; iChild < childIDAndActivations.Count; iChild++)
                 {
-                    if (childIDAndActivations[iChild].Key != transform.GetChild(iChild).gameObject.GetInstanceID())
+                    if (iChild >= transform.childCount || childIDAndActivations[iChild].Key != transform.GetChild(iChild).gameObject.GetInstanceID())
                         return true;
                     else if (childIDAndActivations[iChild].Value != transform.GetChild(iChild).gameObject.activeSelf)
                         return true;
@@ -112,7 +112,7 @@ namespace UnityEngine.UI
             {
                 for (int iChild = 0; iChild < childIDAndActivations.Count; iChild++)
                 {
-                    if (childIDAndActivations[iChild].Key != transform.GetChild(iChild).gameObject.GetInstanceID())
+                    if (iChild >= transform.childCount || childIDAndActivations[iChild].Key != transform.GetChild(iChild).gameObject.GetInstanceID())
                         return true;
                 }
             }
@@ -120,7 +120,7 @@ namespace UnityEngine.UI
             {
                 for (int iChild = 0; iChild < childIDAndActivations.Count; iChild++)
                 {
-                    if (childIDAndActivations[iChild].Value != transform.GetChild(iChild).gameObject.activeSelf)
+                    if (iChild >= transform.childCount || childIDAndActivations[iChild].Value != transform.GetChild(iChild).gameObject.activeSelf)
                         return true;
                 }
             }
