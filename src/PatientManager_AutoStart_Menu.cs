@@ -59,7 +59,7 @@ public class PatientManager_AutoStart_Menu : MonoBehaviour
     private void Start()
     {
         // The match is exact, so "--GPV3" or "--gpv3=1" does not trigger the skip.
-        arg_gpv3 = Environment.GetCommandLineArgs().ToList().Contains("--gpv3");
+        arg_gpv3 = debug_simulateGPv3Args || Environment.GetCommandLineArgs().ToList().Contains("--gpv3");
 
         if (arg_gpv3 && SkipMenuEnabled)
         {

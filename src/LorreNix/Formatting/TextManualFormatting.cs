@@ -31,7 +31,7 @@ namespace LorreNix.Formatting
 
                 // Captured only once, before best fit is forced on, so the later overwritten
                 // maximum is not read back as the base.
-                if (baseFontSize == -1)
+                if (baseFontSize == -1 && _text != null)
                     baseFontSize = _text.resizeTextForBestFit ? _text.resizeTextMaxSize : _text.fontSize;
             }
 

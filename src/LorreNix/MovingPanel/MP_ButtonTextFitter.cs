@@ -46,7 +46,7 @@ namespace LorreNix.MovingPanel
         {
             // References are resolved again every frame, since Start does not run reliably in edit
             // mode and the parent may change.
-            if (parent_rectTransform == null)
+            if (parent_rectTransform == null || parent_rectTransform != transform.parent)
             {
                 if (transform.parent != null)
                     parent_rectTransform = transform.parent.GetComponent<RectTransform>();

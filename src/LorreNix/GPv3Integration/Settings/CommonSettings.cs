@@ -143,9 +143,9 @@ namespace LorreNix.GPv3Integration.Settings
 
         public override string ToString()
         {
-            return $" - Language: {CommonSettings.GetLanguage().ToString()}" +
-                   $"\n - DateFormat: {CommonSettings.GetDateFormat().ToString()}" +
-                   $"\n - UnitSystem: {CommonSettings.GetUnitSystem().ToString()}";
+            return $" - Language: {localization.GetLanguage().ToString()}" +
+                   $"\n - DateFormat: {localization.GetDateFormat().ToString()}" +
+                   $"\n - UnitSystem: {localization.GetUnitSystem().ToString()}";
         }
     }
 }

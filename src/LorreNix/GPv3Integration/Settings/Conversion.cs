@@ -226,7 +226,7 @@ namespace LorreNix.GPv3Integration.Settings
             var cachedI = (meters - cachedF / footConversion) * inchConversion;
             
             if (cachedF < 0)
-                return $"{cachedI} inch";
+                return "-" + DistanceConvertionToString(-meters, decimalCount);
             else
             {
                 // Drops the inch part when it would show as zero at the given precision.
