@@ -46,11 +46,12 @@ public class AnalysisTests
     }
 
     [Theory]
-    [InlineData(2.0, 0)]     // front-rear through the centre
-    [InlineData(6.0, 1)]     // left-right
-    public void MainFrequencyOfAKnownSway(double hz, int leftRight)
+    [InlineData(2.0, 0, 1200)]  // front-rear through the centre
+    [InlineData(6.0, 1, 1200)]  // left-right
+    [InlineData(2.0, 0, 20000)] // cropped to its first 16384 samples
+    public void MainFrequencyOfAKnownSway(double hz, int leftRight, int count)
     {
-        var result = Analyse(1200, t =>
+        var result = Analyse(count, t =>
         {
             float s = 10 * (float)Math.Sin(2 * Math.PI * hz * t);
             return leftRight == 1 ? new Vector2(s, 0) : new Vector2(0, s);
@@ -62,13 +63,13 @@ public class AnalysisTests
     public void SimpleResultsOfAKnownPath()
     {
         var result = new AnalysisResult();
-        result.UpdateSimpleResults(Sample(0, new Vector2(0, 0), 1.6f));
-        result.UpdateSimpleResults(Sample(1, new Vector2(3, 4), 1.8f));
-        result.UpdateSimpleResults(Sample(3, new Vector2(-3, -4), 2.5f)); // a lifted head is not a height
+        result.UpdateSimpleResults(Sample(0, new Vector2(10, 10), 1.6f)); // away from the origin
+        result.UpdateSimpleResults(Sample(1, new Vector2(13, 14), 1.8f));
+        result.UpdateSimpleResults(Sample(3, new Vector2(7, 6), 2.5f)); // a lifted head is not a height
 
-        Assert.Equal(new Vector2(0, 0), result.averageRealCog);
-        Assert.Equal(new Vector2(-3, -4), result.minBoundRealCoG);
-        Assert.Equal(new Vector2(3, 4), result.maxBoundRealCoG);
+        Assert.Equal(new Vector2(10, 10), result.averageRealCog);
+        Assert.Equal(new Vector2(7, 6), result.minBoundRealCoG);
+        Assert.Equal(new Vector2(13, 14), result.maxBoundRealCoG);
         Assert.Equal(new Vector2(6, 8), result.amplitude);
         Assert.Equal(15, result.length, 4);
         Assert.Equal(3, result.duration, 4);
@@ -112,6 +113,18 @@ public class AnalysisTests
             Assert.True(DeviceScript.Frames(5, () => scene.analysis.QuitAllowed(true)));
         }
         finally { SFB.StandaloneFileBrowser.Answer = null; File.Delete(pdf); EngineHost.Reset(); }
+    }
+
+    [Fact]
+    public void AReportThatCannotBeWrittenStillEndsTheExport()
+    {
+        var scene = ReportScene();
+        SFB.StandaloneFileBrowser.Answer = (title, folder, name, filters) => Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), name); // no such folder
+        try { scene.analysis.computedResultCallback(Analyse(64, t => new Vector2(0, (float)t))); }
+        finally { SFB.StandaloneFileBrowser.Answer = null; }
+        Assert.True(DeviceScript.Frames(5, () => scene.analysis.QuitAllowed(true)));
+        Assert.All(scene.report.reportCameras, camera => Assert.False(camera.enabled));
+        EngineHost.Reset();
     }
 
     [Fact]

@@ -167,6 +167,7 @@ namespace Solvira.Device.Platform.Internal.Analysis
                 if (export)
                 {
                     System.IO.File.WriteAllBytes(path, export.EncodeToPNG());
+                    UnityEngine.Object.Destroy(export);
                 }
             }
         }
@@ -219,8 +220,9 @@ namespace Solvira.Device.Platform.Internal.Analysis
             averageCoG = AdaptativeAverage(averageCoG, recordedData.staticVRCoG, _dataCount);
             averageRealCog = AdaptativeAverage(averageRealCog, recordedData.staticVRRealCoG, _dataCount);
 
-            // Bounds start at (0,0), not at the first sample, so the origin is always inside them
-            // and amplitude measures at least the distance from zero.
+            // Bounds start at the first sample, so amplitude measures the sway alone.
+            if (_dataCount == 0)
+                minBoundRealCoG = maxBoundRealCoG = recordedData.staticVRRealCoG;
             if (recordedData.staticVRRealCoG.x < minBoundRealCoG.x)
                 minBoundRealCoG.x = recordedData.staticVRRealCoG.x;
             if (recordedData.staticVRRealCoG.x > maxBoundRealCoG.x)
@@ -287,7 +289,8 @@ namespace Solvira.Device.Platform.Internal.Analysis
 
 
             //FFT
-            float frequencyStep = recordedData.Count  / duration; //in Hz (same as 1 / deltaTime where deltaTime is in seconds)
+            // Over the span of the analysed samples, which a crop above makes shorter than the duration.
+            float frequencyStep = recordedData.Count / (float)(recordedData[recordedData.Count - 1].date - recordedData[0].date).TotalSeconds; //in Hz (same as 1 / deltaTime where deltaTime is in seconds)
             // FFT buffer length is the next power of two at or above the sample count, but never
             // below 2^14; since Count is capped at 16384 above, this is always exactly 16384 (e.g.
             // 64 samples -> 16384, zero-padded).
@@ -403,9 +406,8 @@ namespace Solvira.Device.Platform.Internal.Analysis
             confidenceEllipseGraphTexture = new ThreadTexture(1024, 1024, Color.clear);
             for (int i = 1; i < confidenceEllipseGraphPoints.Count; i++)
             {
-                // Draws the ellipse onto the statokinesigram texture;
-                // confidenceEllipseGraphTexture stays cleared.
-                DrawLineOnTexture(statokinesigramGraphTexture, confidenceEllipseGraphPoints[i - 1], confidenceEllipseGraphPoints[i], SolviraColor.Orange, 3);
+                // Draws the ellipse onto its own cleared texture, shown over the statokinesigram.
+                DrawLineOnTexture(confidenceEllipseGraphTexture, confidenceEllipseGraphPoints[i - 1], confidenceEllipseGraphPoints[i], SolviraColor.Orange, 3);
             }
 
             GameConsole.Log("[Analysis] Graphs created", "Performed in " + stopwatch.Elapsed.TotalSeconds.ToString("F3") + "s", Analysis_Manager.Verbose);

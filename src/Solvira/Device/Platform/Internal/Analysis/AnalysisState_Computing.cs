@@ -10,7 +10,7 @@ namespace Solvira.Device.Platform.Internal.Analysis
     public class AnalysisState_Computing : AnalysisState
     {
         private ThreadController _threadController;
-        private bool _computationEnded = false;
+        private volatile bool _computationEnded = false;
 
         public AnalysisState_Computing() : base() { }
 

@@ -131,7 +131,7 @@ namespace Solvira.Device.Platform.Internal.Analysis
         public void OnApplicationQuit()
         {
             _shutdownInProgress = true;
-            if (!QuitAllowed(Verbose))
+            if (!QuitAllowed(!Verbose))
                 Application.CancelQuit();
         }
     }

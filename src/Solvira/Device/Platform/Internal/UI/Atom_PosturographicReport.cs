@@ -99,12 +99,21 @@ namespace Solvira.Device.Platform.Internal.UI
                     sharpPDF.pdfPage tPage = document.addPage(2100, 2970);
                     Debug.Log("[Analysis] Page added !");
                     tPage.addImage(x.EncodeToJPG(), 0, 0, tPage.height, tPage.width);
+                    Destroy(x);
                     return tPage;
                 })
                 .ToArray();
 
-            document.createPDF(pdfPath);
-            Debug.Log("[Analysis] Exported as " + pdfPath);
+            // A file that can't be written is reported, and the export still ends below.
+            try
+            {
+                document.createPDF(pdfPath);
+                Debug.Log("[Analysis] Exported as " + pdfPath);
+            }
+            catch (System.Exception e)
+            {
+                LorreNix.GameConsole.LogException("[Analysis] Can't write the report " + pdfPath, e, true);
+            }
 
             foreach (var camera in reportCameras)
                 camera.enabled = false;
