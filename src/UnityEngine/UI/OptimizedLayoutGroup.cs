@@ -93,8 +93,10 @@ namespace UnityEngine.UI
         protected virtual bool NeedARefresh()
         {
             // A count mismatch is checked first; with that check off, a child gone from the end
-            // counts as a change in the loops below.
+            // still counts as a change, so the loops below never index past transform.childCount.
             if(childCountChanged && childIDAndActivations.Count != transform.childCount)
+                return true;
+            if ((childIDChanged || childActivationStateChanged) && childIDAndActivations.Count > transform.childCount)
                 return true;
 
             // With both checks enabled, one pass compares the ID and the active state per child.
@@ -102,7 +104,7 @@ namespace UnityEngine.UI
             {
                 for (int iChild = 0; iChild < childIDAndActivations.Count; iChild++)
                 {
-                    if (iChild >= transform.childCount || childIDAndActivations[iChild].Key != transform.GetChild(iChild).gameObject.GetInstanceID())
+                    if (childIDAndActivations[iChild].Key != transform.GetChild(iChild).gameObject.GetInstanceID())
                         return true;
                     else if (childIDAndActivations[iChild].Value != transform.GetChild(iChild).gameObject.activeSelf)
                         return true;
@@ -112,7 +114,7 @@ namespace UnityEngine.UI
             {
                 for (int iChild = 0; iChild < childIDAndActivations.Count; iChild++)
                 {
-                    if (iChild >= transform.childCount || childIDAndActivations[iChild].Key != transform.GetChild(iChild).gameObject.GetInstanceID())
+                    if (childIDAndActivations[iChild].Key != transform.GetChild(iChild).gameObject.GetInstanceID())
                         return true;
                 }
             }
@@ -120,7 +122,7 @@ namespace UnityEngine.UI
             {
                 for (int iChild = 0; iChild < childIDAndActivations.Count; iChild++)
                 {
-                    if (iChild >= transform.childCount || childIDAndActivations[iChild].Value != transform.GetChild(iChild).gameObject.activeSelf)
+                    if (childIDAndActivations[iChild].Value != transform.GetChild(iChild).gameObject.activeSelf)
                         return true;
                 }
             }
