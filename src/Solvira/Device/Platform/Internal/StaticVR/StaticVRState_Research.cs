@@ -57,10 +57,10 @@ namespace Solvira.Device.Platform.Internal.StaticVR
             }
 
             // Validate connection
-            ForcePlateDevice_KFORCEPlates fp_INTRICATOM = StaticVR_Manager.CurrentForcePlateDevice as ForcePlateDevice_KFORCEPlates;
+            ForcePlateDevice_KFORCEPlates forcePlates = StaticVR_Manager.CurrentForcePlateDevice as ForcePlateDevice_KFORCEPlates;
             // Both plates must report an open serial port; one open plate alone keeps the search
             // going.
-            if (fp_INTRICATOM?.GetLeftPlatform()?.GetSerialPort()?.IsOpen == true && fp_INTRICATOM?.GetRightPlatform()?.GetSerialPort()?.IsOpen == true)
+            if (forcePlates?.GetLeftPlatform()?.GetSerialPort()?.IsOpen == true && forcePlates?.GetRightPlatform()?.GetSerialPort()?.IsOpen == true)
             {
                 return new StaticVRState_Running();
             }
@@ -77,11 +77,11 @@ namespace Solvira.Device.Platform.Internal.StaticVR
 
             // Ports that already have a research running are skipped, so each frame only adds
             // probes on new ports.
-            string[] possiblePortsName = possiblePortsNames.ToList().FindAll(x => !KFORCEResearch.OpenedOnPort(x)).ToArray();
-            Log("[StaticVR] Searching for platforms on COM ports", "Start thread on ports : " + string.Join(", ", possiblePortsName) + "\nSkip searching on already opened ports : " + string.Join(", ", possiblePortsNames.ToList().FindAll((x => KFORCEResearch.OpenedOnPort(x))).ToList()), true);
+            string[] unprobedPortNames = possiblePortsNames.ToList().FindAll(x => !KFORCEResearch.OpenedOnPort(x)).ToArray();
+            Log("[StaticVR] Searching for platforms on COM ports", "Start thread on ports : " + string.Join(", ", unprobedPortNames) + "\nSkip searching on already opened ports : " + string.Join(", ", possiblePortsNames.ToList().FindAll((x => KFORCEResearch.OpenedOnPort(x))).ToList()), true);
 
             // Start Port Tester and Research for KFORCE platforms
-            foreach (string portName in possiblePortsName)
+            foreach (string portName in unprobedPortNames)
             {
                 // Checked again because a probe started earlier in this loop may already have
                 // claimed the name.
