@@ -50,10 +50,10 @@ namespace Solvira.Device.Platform.Internal.StaticVR
 
             // The timeout applies only when usage is Optionnal; otherwise the state keeps
             // searching with no limit.
-            if (LorreNix.PersistentSingleton<StaticVR_Manager>.Instance.usage == Usage.Optionnal && timer.Elapsed.TotalSeconds > duration)
+            if (StaticVR_Manager.Instance.usage == Usage.Optionnal && timer.Elapsed.TotalSeconds > duration)
             {
                 LogWarning("[StaticVR] Timeout", "Can't find the platforms.", StaticVR_Manager.Verbose);
-                return new StateMachine.Stop(1);
+                return new StateMachine.Stop(State.Disabled.GetValue());
             }
 
             // Validate connection
