@@ -250,9 +250,9 @@ namespace Solvira.Device.Platform.Internal.StaticVR
         internal static void SendMessageToPort(SerialPort serialPort, byte message)
         {
             // Sends one byte and does nothing if the port is null or closed.
-            byte[] bArray = new byte[] { (byte)message };
+            byte[] data = new byte[] { message };
             if (serialPort != null && serialPort.IsOpen)
-                serialPort.Write(bArray, 0, 1);
+                serialPort.Write(data, 0, 1);
         }
 
         internal void GetCoPFromKFORCEPlates()
