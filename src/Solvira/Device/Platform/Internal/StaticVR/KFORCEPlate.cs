@@ -231,9 +231,9 @@ namespace Solvira.Device.Platform.Internal.StaticVR {
                         if (receivedTickInformation.Count == 17 && receivedTickInformation[0] == "FF" && receivedTickInformation[1] == "FF" && receivedTickInformation[2] == "FE") {
                             // The previous frame's date is passed in so TickInformation can
                             // advance time from the tick counter.
-                            DateTime dateFromNanos = _previousDateTime ?? DateTime.Now;
-                            TickInformation newTickInformation = new TickInformation(receivedTickInformation, ref _previousTick, ref dateFromNanos);
-                            _previousDateTime = dateFromNanos;
+                            DateTime previousDate = _previousDateTime ?? DateTime.Now;
+                            TickInformation newTickInformation = new TickInformation(receivedTickInformation, ref _previousTick, ref previousDate);
+                            _previousDateTime = previousDate;
                             return newTickInformation;
                         }
                     } catch (Exception e) {
