@@ -14,7 +14,7 @@ namespace Solvira.Device.Platform.Internal.StaticVR
         /// <summary>
         /// Interval in seconds between data-flow restarts on both plates.
         /// </summary>
-        private float timer = 10;
+        private float restartInterval = 10;
         private Stopwatch stopwatch = new Stopwatch();
 
         public StaticVRState_Running() { }
@@ -38,7 +38,7 @@ namespace Solvira.Device.Platform.Internal.StaticVR
             try
             {
                 // Every 10 seconds both plates are asked to start their data flow again.
-                if (stopwatch.Elapsed.TotalSeconds > timer)
+                if (stopwatch.Elapsed.TotalSeconds > restartInterval)
                 {
                     stopwatch.Restart();
                     ForcePlateDevice_KFORCEPlates forcePlates = StaticVR_Manager.CurrentForcePlateDevice as ForcePlateDevice_KFORCEPlates;
