@@ -136,15 +136,15 @@ namespace Solvira.Device.Platform.Internal.StaticVR {
             if (_receivedName.Length > 50)
                 return MatchCode.Invalid;
 
-            if (_receivedName.Contains("KFORCEPlateL")) {
+            if (_receivedName.Contains(ForcePlateDevice_KFORCEPlates.KFORCEPlateL)) {
                 return MatchCode.LeftPlatformFound;
-            } else if(_receivedName.Contains("KFORCEPlateR")) {
+            } else if(_receivedName.Contains(ForcePlateDevice_KFORCEPlates.KFORCEPlateR)) {
                 return MatchCode.RightPlatformFound;
             }
 
             // Stays searching only while the received text is still a prefix-like fragment of a
             // known name; any stray byte makes it invalid.
-            if ("KFORCEPlateL".Contains(_receivedName) || "KFORCEPlateR".Contains(_receivedName)) {
+            if (ForcePlateDevice_KFORCEPlates.KFORCEPlateL.Contains(_receivedName) || ForcePlateDevice_KFORCEPlates.KFORCEPlateR.Contains(_receivedName)) {
                 return MatchCode.Searching;
             }
 
