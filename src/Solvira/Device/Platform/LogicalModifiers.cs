@@ -50,10 +50,10 @@ namespace Solvira.Device.Platform {
             if (cross == Vector3.zero)
                 return 0;
 
-            float num = Vector3.Angle(unsigned1, unsigned2);
+            float angle = Vector3.Angle(unsigned1, unsigned2);
             // The sign comes from whether the cross product points along the axis; parallel
             // vectors return 0.
-            return (double) Vector3.Angle(cross, axis) <= 90.0 ? num : -num;
+            return Vector3.Angle(cross, axis) <= 90f ? angle : -angle;
         }
 
         private static Vector3 ProjectPointOnPlane(Vector3 plane_origin, Vector3 plane_normal, Vector3 point) {
