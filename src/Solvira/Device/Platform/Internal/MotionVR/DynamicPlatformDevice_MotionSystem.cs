@@ -33,8 +33,7 @@ namespace Solvira.Device.Platform.Internal.MotionVR {
                 m_platformPosition.state = 0;
                 // Sets the position mask once the structure size is known. The same structure is
                 // reused for every send.
-                uint end = 0x6;
-                m_platformPosition.mask = end;
+                m_platformPosition.mask = 0x6;
             }
             _threadController = null;
         }
