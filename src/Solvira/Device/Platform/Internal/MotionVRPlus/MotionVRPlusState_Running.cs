@@ -49,11 +49,11 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
                     _result = MotionVRPlus_Manager.CurrentSurgeDevice.SendCurrentSettings();
                     _result.ContinueWith(async res =>
                     {
-                        bool err = await res;
+                        bool sent = await res;
                         // The task result true means success; only then is the slot freed and the
                         // value recorded. On false the task stays set and no further send starts
                         // in this state.
-                        if (err)
+                        if (sent)
                         {
                             _result = null;
                             _lastSentSurge = surge;
