@@ -180,9 +180,7 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
             // data is not recorded.
             if (MotionVRPlus_Manager.MovementCanceled)
             {
-                var cancel = await SendStopToActuator();
-
-                return cancel;
+                return await SendStopToActuator();
             }
 
             var surgeData = MotionVRPlus_Manager.GetDataToSend();
