@@ -22,17 +22,17 @@ namespace Solvira.Device.Platform.Internal
         void Start()
         {
             // Non-short-circuit &, so the Instance getter runs even when the flag is false.
-            if (activateStaticVROnStart & (bool)LorreNix.PersistentSingleton<StaticVR_Manager>.Instance)
+            if (activateStaticVROnStart & (bool)StaticVR_Manager.Instance)
             {
                 StaticVR_Manager.Activate();
             }
 
-            if (activateMotionVROnStart & (bool)LorreNix.PersistentSingleton<MotionVR_Manager>.Instance)
+            if (activateMotionVROnStart & (bool)MotionVR_Manager.Instance)
             {
                 MotionVR_Manager.Activate();
             }
 
-            if (activateMotionVRPlusOnStart & (bool)LorreNix.PersistentSingleton<MotionVRPlus_Manager>.Instance)
+            if (activateMotionVRPlusOnStart & (bool)MotionVRPlus_Manager.Instance)
             {
                 MotionVRPlus_Manager.Activate(intialSurgeData);
             }

@@ -56,7 +56,7 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
         /// </summary>
         protected virtual void Thread()
         {
-            if (LorreNix.PersistentSingleton<MotionVRPlus_Manager>.Instance.usage == Usage.Disabled)
+            if (MotionVRPlus_Manager.Instance.usage == Usage.Disabled)
                 return;
 
             GameConsole.Log("[MotionVR+] Thread started !", "", MotionVRPlus_Manager.Verbose);

@@ -37,7 +37,7 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
         {
             if (MotionVRPlus_Manager.IsShutdownInProgress())
                 return new MotionVRPlusState_Closure();
-            else if (LorreNix.PersistentSingleton<MotionVRPlus_Manager>.Instance.usage == Usage.Optionnal)
+            else if (MotionVRPlus_Manager.Instance.usage == Usage.Optionnal)
             {
                 // The timeout only applies when the device is optional. A required device keeps
                 // searching forever.
