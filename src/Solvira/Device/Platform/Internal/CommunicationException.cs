@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 namespace Solvira.Device.Platform.Internal
 {
     /// <summary>
-    /// Exception type for communication failures with the plates; it keeps the standard Exception
+    /// Exception type for communication failures with the platform; it keeps the standard Exception
     /// constructors.
     /// </summary>
     [Serializable]
