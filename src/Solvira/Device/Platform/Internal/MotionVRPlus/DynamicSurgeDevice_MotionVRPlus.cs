@@ -56,7 +56,7 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
         /// </summary>
         protected virtual void Thread()
         {
-            if (LorreNix.PersistentSingleton<MotionVRPlus_Manager>.Instance.usage == Usage.Disabled)
+            if (MotionVRPlus_Manager.Instance.usage == Usage.Disabled)
                 return;
 
             GameConsole.Log("[MotionVR+] Thread started !", "", MotionVRPlus_Manager.Verbose);
@@ -180,9 +180,7 @@ namespace Solvira.Device.Platform.Internal.MotionVRPlus
             // data is not recorded.
             if (MotionVRPlus_Manager.MovementCanceled)
             {
-                var cancel = await SendStopToActuator();
-
-                return cancel;
+                return await SendStopToActuator();
             }
 
             var surgeData = MotionVRPlus_Manager.GetDataToSend();
