@@ -109,11 +109,11 @@ namespace Solvira.Device.Platform.Internal.Analysis
                 // One step per pixel of Manhattan distance; the end point itself is never drawn,
                 // and equal points draw nothing.
                 int iterations = Mathf.CeilToInt(Mathf.Abs(point2.x - point1.x) + Mathf.Abs(point2.y - point1.y));
-                Vector2 vector2;
+                Vector2 point;
                 for (int i = 0; i < iterations; i++)
                 {
-                    vector2 = Vector2.Lerp(point1, point2, (float)i / iterations);
-                    SetDot(Mathf.RoundToInt(vector2.x), Mathf.RoundToInt(vector2.y), color, thickness, smooth);
+                    point = Vector2.Lerp(point1, point2, (float)i / iterations);
+                    SetDot(Mathf.RoundToInt(point.x), Mathf.RoundToInt(point.y), color, thickness, smooth);
                 }
             }
             private Color Abs(Color c)
