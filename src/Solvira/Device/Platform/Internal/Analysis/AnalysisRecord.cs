@@ -116,7 +116,7 @@ namespace Solvira.Device.Platform.Internal.Analysis
                     SetDot(Mathf.RoundToInt(point.x), Mathf.RoundToInt(point.y), color, thickness, smooth);
                 }
             }
-            private Color Abs(Color c)
+            private Color Opaque(Color c)
             {
                 return new Color(c.r, c.g, c.b);
             }
@@ -148,9 +148,9 @@ namespace Solvira.Device.Platform.Internal.Analysis
                 {
                     return;
                 }
-                // Colour alpha is blended in but the stored pixel is always made opaque by Abs,
-                // which keeps RGB and sets alpha to 1.
-                array[x + y * width] = Color.Lerp(Abs(array[x + y * width]), Abs(color), color.a);
+                // Colour alpha is blended in but the stored pixel is always made opaque: Opaque
+                // keeps RGB and sets alpha to 1.
+                array[x + y * width] = Color.Lerp(Opaque(array[x + y * width]), Opaque(color), color.a);
             }
             public Texture2D GeneratedTexture()
             {
