@@ -140,15 +140,15 @@ namespace Solvira.Device.Platform.Internal.UI
         {
             RecordData.text = Application.productName + " - " + System.DateTime.Now.ToString("dd/MM/yyyy");
 
-            var maxThreeStd = result.maximalMagnitude;
+            var maximalMagnitude = result.maximalMagnitude;
             FrequencyGraphImage.texture = result.frequencyGraphTexture.GeneratedTexture();
             for (int i = 0; i < VerticalAxisLabels.Length; i++)
             {
                 Text label = VerticalAxisLabels[i];
                 // Eight divisions of the maximum: label i shows i/8 of it, e.g. max 16 gives 0, 2,
                 // 4, and so on. Values below 8 get two decimals so small ranges stay readable.
-                float axisValue = i * maxThreeStd / 8;
-                label.text = axisValue.ToString(maxThreeStd >= 8 ? "F0" : "F2");
+                float axisValue = i * maximalMagnitude / 8;
+                label.text = axisValue.ToString(maximalMagnitude >= 8 ? "F0" : "F2");
             }
 
             // Duration in seconds converted to ticks (10^7 per second); e.g. 75.4 s prints
