@@ -154,11 +154,11 @@ namespace Solvira.Device.Platform.Internal.UI
             // Duration in seconds converted to ticks (10^7 per second); e.g. 75.4 s prints
             // 00:01:15.
             System.TimeSpan t = new System.TimeSpan((long)System.Math.Round(result.duration * 10000000d));
-            string answer = string.Format("{0:D2}:{1:D2}:{2:D2}", t.Hours, t.Minutes, t.Seconds);
+            string durationText = string.Format("{0:D2}:{1:D2}:{2:D2}", t.Hours, t.Minutes, t.Seconds);
 
             // Line order and blank lines must match the fixed labels laid out beside this text on
             // the report canvas.
-            DataText.text = answer + "\n\n\n"
+            DataText.text = durationText + "\n\n\n"
                 + result.confidenceEllipseRealArea.ToString("F2") + "\n"
                 + result.amplitude.x.ToString("F2") + "\n"
                 + result.amplitude.y.ToString("F2") + "\n\n\n"
