@@ -65,8 +65,8 @@ namespace Solvira.Device.Platform.Internal.UI
                     cursorRight.gameObject.SetActive(true);
                     // Both KFORCE and MOTIONVR_PLATES are cast to the KFORCE plate type; the cast
                     // throws if the current device is not that type.
-                    cursorLeft.anchorMax = cursorLeft.anchorMin = (StaticVR_Manager.ClampCoP(((Solvira.Device.Platform.Internal.StaticVR.ForcePlateDevice_KFORCEPlates)(object)StaticVR_Manager.CurrentForcePlateDevice).GetLeftPlatformCoP()) + Vector2.one) * 0.5f;
-                    cursorRight.anchorMax = cursorRight.anchorMin = (StaticVR_Manager.ClampCoP(((Solvira.Device.Platform.Internal.StaticVR.ForcePlateDevice_KFORCEPlates)(object)StaticVR_Manager.CurrentForcePlateDevice).GetRightPlatformCoP()) + Vector2.one) * 0.5f;
+                    cursorLeft.anchorMax = cursorLeft.anchorMin = (StaticVR_Manager.ClampCoP(((Solvira.Device.Platform.Internal.StaticVR.ForcePlateDevice_KFORCEPlates)StaticVR_Manager.CurrentForcePlateDevice).GetLeftPlatformCoP()) + Vector2.one) * 0.5f;
+                    cursorRight.anchorMax = cursorRight.anchorMin = (StaticVR_Manager.ClampCoP(((Solvira.Device.Platform.Internal.StaticVR.ForcePlateDevice_KFORCEPlates)StaticVR_Manager.CurrentForcePlateDevice).GetRightPlatformCoP()) + Vector2.one) * 0.5f;
                 }
                 else
                 {
