@@ -37,7 +37,6 @@ namespace Solvira.Device.Platform.Internal.Analysis
                 // Recording stops by itself once the record reaches 300 seconds.
                 if (Singleton<Analysis_Manager>.Instance.GetRecord().TotalSeconds >= 300)
                 {
-                    // Recording stops by itself once 300 seconds are reached.
                     return new AnalysisState_Computing();
                 }
             }
