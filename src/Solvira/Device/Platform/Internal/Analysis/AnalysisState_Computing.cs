@@ -18,13 +18,13 @@ namespace Solvira.Device.Platform.Internal.Analysis
         {
             base.Enter();
 
-            Log("[Analysis] Enter State_Computing", (Singleton<Analysis_Manager>.Instance?.GetRecord()?.Count ?? 0) + " elements", Analysis_Manager.Verbose);
+            Log("[Analysis] Enter State_Computing", (Analysis_Manager.Instance?.GetRecord()?.Count ?? 0) + " elements", Analysis_Manager.Verbose);
 
             _computationEnded = false;
 
             // Thread controller is parented under the manager, or at the root when there is no
             // manager.
-            _threadController = ThreadController.Instantiate(Singleton<Analysis_Manager>.Instance?.transform, "Analysis_ThreadController");
+            _threadController = ThreadController.Instantiate(Analysis_Manager.Instance?.transform, "Analysis_ThreadController");
             // Not aborted on quit: the manager holds the quit until the result is exported.
             _threadController.StartThread(Thread, null, false);
         }
@@ -48,21 +48,21 @@ namespace Solvira.Device.Platform.Internal.Analysis
             if (_threadController != null && _threadController.IsRunning())
                 _threadController.StopThread();
 
-            Log("[Analysis] Computation done", Singleton<Analysis_Manager>.Instance?.GetRecord()?.GetResult()?.ToString() ?? "Error : result is null", true);
+            Log("[Analysis] Computation done", Analysis_Manager.Instance?.GetRecord()?.GetResult()?.ToString() ?? "Error : result is null", true);
 
-            if (Singleton<Analysis_Manager>.Instance?.GetRecord()?.GetResult() != null)
+            if (Analysis_Manager.Instance?.GetRecord()?.GetResult() != null)
             {
-                if (Singleton<Analysis_Manager>.Instance?.computedResultCallback != null)
+                if (Analysis_Manager.Instance?.computedResultCallback != null)
                 {
                     // Records with fewer than 64 samples are not exported even when a result
                     // exists.
-                    if ((Singleton<Analysis_Manager>.Instance?.GetRecord()?.Count ?? 0) < 64)
+                    if ((Analysis_Manager.Instance?.GetRecord()?.Count ?? 0) < 64)
                     {
                         LogWarning("[Analysis] Exportation skipped", "Invalid Data", true);
 
                     }
                     else
-                        Singleton<Analysis_Manager>.Instance.computedResultCallback.Invoke(Singleton<Analysis_Manager>.Instance?.GetRecord()?.GetResult());
+                        Analysis_Manager.Instance.computedResultCallback.Invoke(Analysis_Manager.Instance?.GetRecord()?.GetResult());
                 }
             }
             base.Exit();
@@ -76,7 +76,7 @@ namespace Solvira.Device.Platform.Internal.Analysis
         private void Thread()
         {
             _computationEnded = false;
-            Singleton<Analysis_Manager>.Instance?.GetRecord()?.Compute();
+            Analysis_Manager.Instance?.GetRecord()?.Compute();
             _computationEnded = true;
         }
     }

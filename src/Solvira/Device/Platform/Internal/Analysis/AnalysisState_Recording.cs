@@ -15,9 +15,9 @@ namespace Solvira.Device.Platform.Internal.Analysis
         public override void Enter()
         {
             Log("[Analysis] Enter State_Recording", string.Empty, Analysis_Manager.Verbose);
-            if (Singleton<Analysis_Manager>.Instance)
+            if (Analysis_Manager.Instance)
             {
-                Singleton<Analysis_Manager>.Instance.NewRecord();
+                Analysis_Manager.Instance.NewRecord();
             }
             base.Enter();
         }
@@ -30,12 +30,12 @@ namespace Solvira.Device.Platform.Internal.Analysis
 
             // A missing manager or record aborts recording and returns to Waiting, with no
             // computation.
-            if (Singleton<Analysis_Manager>.Instance?.GetRecord() != null)
+            if (Analysis_Manager.Instance?.GetRecord() != null)
             {
-                Singleton<Analysis_Manager>.Instance.GetRecord().Record(StaticVR_Manager.IsReady(), StaticVR_Manager.GetCoP(), StaticVR_Manager.GetRealCoP(), MotionVR_Manager.IsReady(), MotionVR_Manager.GetSentModifiers(), MotionVRPlus_Manager.IsReady(), MotionVRPlus_Manager.GetSentData().Surge, Camera.main.transform.localPosition, Camera.main.transform.localRotation);
+                Analysis_Manager.Instance.GetRecord().Record(StaticVR_Manager.IsReady(), StaticVR_Manager.GetCoP(), StaticVR_Manager.GetRealCoP(), MotionVR_Manager.IsReady(), MotionVR_Manager.GetSentModifiers(), MotionVRPlus_Manager.IsReady(), MotionVRPlus_Manager.GetSentData().Surge, Camera.main.transform.localPosition, Camera.main.transform.localRotation);
 
                 // Recording stops by itself once the record reaches 300 seconds.
-                if (Singleton<Analysis_Manager>.Instance.GetRecord().TotalSeconds >= 300)
+                if (Analysis_Manager.Instance.GetRecord().TotalSeconds >= 300)
                 {
                     return new AnalysisState_Computing();
                 }

@@ -40,7 +40,7 @@ namespace Solvira.Device.Platform.Internal.UI
 
 
             // Retry is offered only when the device is optional.
-            RetryButton.gameObject.SetActive(PersistentSingleton<MotionVRPlus_Manager>.Instance.usage == Usage.Optionnal);
+            RetryButton.gameObject.SetActive(MotionVRPlus_Manager.Instance.usage == Usage.Optionnal);
         }
 
         public void RestartResearch()

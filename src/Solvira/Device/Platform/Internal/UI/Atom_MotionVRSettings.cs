@@ -159,7 +159,7 @@ namespace Solvira.Device.Platform.Internal.UI
             FlexibleModeSmoothnessSliderImage.color = MotionVR_Manager.FlexibleModeEnabled ? new Color32(31, 164, 222, 255) : new Color32(185, 185, 185, 255);
 
             // Manual control is only shown when the manager allows it.
-            ManualControlToggle.gameObject.SetActive(PersistentSingleton<MotionVR_Manager>.Instance.allowManualControl);
+            ManualControlToggle.gameObject.SetActive(MotionVR_Manager.Instance.allowManualControl);
         }
 
         /// <summary>

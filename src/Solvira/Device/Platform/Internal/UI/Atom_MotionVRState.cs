@@ -38,7 +38,7 @@ namespace Solvira.Device.Platform.Internal.UI
 
 
             // Retry is only visible when the device is optional.
-            RetryButton.gameObject.SetActive(PersistentSingleton<MotionVR_Manager>.Instance.usage == Usage.Optionnal);
+            RetryButton.gameObject.SetActive(MotionVR_Manager.Instance.usage == Usage.Optionnal);
         }
 
         public void RestartResearch()

@@ -28,7 +28,7 @@ namespace Solvira.Device.Platform.Internal.UI
         {
             // Assigning, not adding, replaces any previous callback, so only the latest instance
             // receives results.
-            Singleton<Analysis_Manager>.Instance.computedResultCallback = ComputedResults;
+            Analysis_Manager.Instance.computedResultCallback = ComputedResults;
             foreach (var camera in reportCameras)
             {
                 // Report cameras render only during an export.
@@ -47,7 +47,7 @@ namespace Solvira.Device.Platform.Internal.UI
 
             // Exportation is marked started before the blocking save dialog. Both outcomes below
             // must call StopExportation.
-            Singleton<Analysis_Manager>.Instance.StartExportation();
+            Analysis_Manager.Instance.StartExportation();
 
             // Default name is timestamped to the second, so repeated exports rarely collide.
             string path = SFB.StandaloneFileBrowser.SaveFilePanel("Save report as...", "", "Report_" + System.DateTime.Now.ToString("yyyy_MM_dd - HH_mm_ss") + ".pdf", new[] { new SFB.ExtensionFilter("PDF", "pdf") });
@@ -59,7 +59,7 @@ namespace Solvira.Device.Platform.Internal.UI
             }
             else
             {
-                Singleton<Analysis_Manager>.Instance.StopExportation();
+                Analysis_Manager.Instance.StopExportation();
                 // If a shutdown was waiting for the export, cancelling the dialog still quits.
                 if (Analysis_Manager.IsShutdownInProgress())
                 {
@@ -124,14 +124,14 @@ namespace Solvira.Device.Platform.Internal.UI
                 yield return new WaitForSecondsRealtime(3f);
 
                 LorreNix.GameConsole.Log("[Analysis] Exportation done", "[Report] Exported as " + pdfPath + "\nReady to quit", Analysis_Manager.Verbose);
-                Singleton<Analysis_Manager>.Instance.StopExportation();
+                Analysis_Manager.Instance.StopExportation();
 
                 Application.Quit();
             }
             else
             {
                 LorreNix.GameConsole.Log("[Analysis] Exportation done", "[Report] Exported as " + pdfPath, Analysis_Manager.Verbose);
-                Singleton<Analysis_Manager>.Instance.StopExportation();
+                Analysis_Manager.Instance.StopExportation();
             }
         }
 

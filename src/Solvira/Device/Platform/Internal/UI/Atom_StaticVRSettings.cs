@@ -30,17 +30,17 @@ namespace Solvira.Device.Platform.Internal.UI
 
         private void Update()
         {
-            SensitivityText.text = TranslateText.GetTranslation("Sensitivity: ", "Sensibilité : ") + (PersistentSingleton<StaticVR_Manager>.Instance.sensitivity * 100f).ToString("F2") + "%";
+            SensitivityText.text = TranslateText.GetTranslation("Sensitivity: ", "Sensibilité : ") + (StaticVR_Manager.Instance.sensitivity * 100f).ToString("F2") + "%";
             // Writing the slider fires the listener every frame. The setter skips the write unless
             // the value differs.
-            Sensitivity.value = PersistentSingleton<StaticVR_Manager>.Instance.sensitivity * 100f;
+            Sensitivity.value = StaticVR_Manager.Instance.sensitivity * 100f;
         }
 
         public void SetSensitivityValue(float value)
         {
-            if (PersistentSingleton<StaticVR_Manager>.Instance.sensitivity != value)
+            if (StaticVR_Manager.Instance.sensitivity != value)
             {
-                PersistentSingleton<StaticVR_Manager>.Instance.sensitivity = value;
+                StaticVR_Manager.Instance.sensitivity = value;
             }
         }
     }

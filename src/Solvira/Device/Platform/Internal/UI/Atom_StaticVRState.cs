@@ -37,7 +37,7 @@ namespace Solvira.Device.Platform.Internal.UI
 
 
             // Retry is only offered for an optional device.
-            RetryButton.gameObject.SetActive(PersistentSingleton<StaticVR_Manager>.Instance.usage == Usage.Optionnal);
+            RetryButton.gameObject.SetActive(StaticVR_Manager.Instance.usage == Usage.Optionnal);
         }
 
         public void RestartResearch()
