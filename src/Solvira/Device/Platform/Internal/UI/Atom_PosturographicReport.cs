@@ -28,7 +28,7 @@ namespace Solvira.Device.Platform.Internal.UI
         {
             // Assigning, not adding, replaces any previous callback, so only the latest instance
             // receives results.
-            Singleton<Analysis_Manager>.Instance.computedResultCallback = ComputedResults;
+            Analysis_Manager.Instance.computedResultCallback = ComputedResults;
             foreach (var camera in reportCameras)
             {
                 // Report cameras render only during an export.
@@ -47,7 +47,7 @@ namespace Solvira.Device.Platform.Internal.UI
 
             // Exportation is marked started before the blocking save dialog. Both outcomes below
             // must call StopExportation.
-            Singleton<Analysis_Manager>.Instance.StartExportation();
+            Analysis_Manager.Instance.StartExportation();
 
             // Default name is timestamped to the second, so repeated exports rarely collide.
             string path = SFB.StandaloneFileBrowser.SaveFilePanel("Save report as...", "", "Report_" + System.DateTime.Now.ToString("yyyy_MM_dd - HH_mm_ss") + ".pdf", new[] { new SFB.ExtensionFilter("PDF", "pdf") });
@@ -59,7 +59,7 @@ namespace Solvira.Device.Platform.Internal.UI
             }
             else
             {
-                Singleton<Analysis_Manager>.Instance.StopExportation();
+                Analysis_Manager.Instance.StopExportation();
                 // If a shutdown was waiting for the export, cancelling the dialog still quits.
                 if (Analysis_Manager.IsShutdownInProgress())
                 {
@@ -124,14 +124,14 @@ namespace Solvira.Device.Platform.Internal.UI
                 yield return new WaitForSecondsRealtime(3f);
 
                 LorreNix.GameConsole.Log("[Analysis] Exportation done", "[Report] Exported as " + pdfPath + "\nReady to quit", Analysis_Manager.Verbose);
-                Singleton<Analysis_Manager>.Instance.StopExportation();
+                Analysis_Manager.Instance.StopExportation();
 
                 Application.Quit();
             }
             else
             {
                 LorreNix.GameConsole.Log("[Analysis] Exportation done", "[Report] Exported as " + pdfPath, Analysis_Manager.Verbose);
-                Singleton<Analysis_Manager>.Instance.StopExportation();
+                Analysis_Manager.Instance.StopExportation();
             }
         }
 
@@ -140,25 +140,25 @@ namespace Solvira.Device.Platform.Internal.UI
         {
             RecordData.text = Application.productName + " - " + System.DateTime.Now.ToString("dd/MM/yyyy");
 
-            var maxThreeStd = result.maximalMagnitude;
+            var maximalMagnitude = result.maximalMagnitude;
             FrequencyGraphImage.texture = result.frequencyGraphTexture.GeneratedTexture();
             for (int i = 0; i < VerticalAxisLabels.Length; i++)
             {
                 Text label = VerticalAxisLabels[i];
                 // Eight divisions of the maximum: label i shows i/8 of it, e.g. max 16 gives 0, 2,
                 // 4, and so on. Values below 8 get two decimals so small ranges stay readable.
-                float axisValue = i * maxThreeStd / 8;
-                label.text = axisValue.ToString(maxThreeStd >= 8 ? "F0" : "F2");
+                float axisValue = i * maximalMagnitude / 8;
+                label.text = axisValue.ToString(maximalMagnitude >= 8 ? "F0" : "F2");
             }
 
             // Duration in seconds converted to ticks (10^7 per second); e.g. 75.4 s prints
             // 00:01:15.
             System.TimeSpan t = new System.TimeSpan((long)System.Math.Round(result.duration * 10000000d));
-            string answer = string.Format("{0:D2}:{1:D2}:{2:D2}", t.Hours, t.Minutes, t.Seconds);
+            string durationText = string.Format("{0:D2}:{1:D2}:{2:D2}", t.Hours, t.Minutes, t.Seconds);
 
             // Line order and blank lines must match the fixed labels laid out beside this text on
             // the report canvas.
-            DataText.text = answer + "\n\n\n"
+            DataText.text = durationText + "\n\n\n"
                 + result.confidenceEllipseRealArea.ToString("F2") + "\n"
                 + result.amplitude.x.ToString("F2") + "\n"
                 + result.amplitude.y.ToString("F2") + "\n\n\n"
