@@ -31,7 +31,7 @@ namespace LorreNix.GPv3Integration.Settings
                     case Units.Length_km:
                         return value / 1.60934f;
                     case Units.Speed_ms:
-                        return value * 3.28084f;
+                        return value * footConversion;
                     case Units.Speed_kmh:
                         return value / 1.60934f;
                     case Units.Mass_g:
@@ -63,7 +63,7 @@ namespace LorreNix.GPv3Integration.Settings
                     case Units.Length_km:
                         return value * 1.60934f;
                     case Units.Speed_ms:
-                        return value / 3.28084f;
+                        return value / footConversion;
                     case Units.Speed_kmh:
                         return value * 1.60934f;
                     case Units.Mass_g:
@@ -107,7 +107,7 @@ namespace LorreNix.GPv3Integration.Settings
                 case Units.Time_day:
                     return $"{cachedValue} days";
                 case Units.Speed_ms:
-                    return isMetric ? $"{cachedValue} m/s" : $"{(value * 3.28084f).ToString($"F{decimalCount}")} ft/s";
+                    return isMetric ? $"{cachedValue} m/s" : $"{(value * footConversion).ToString($"F{decimalCount}")} ft/s";
                 case Units.Speed_kmh:
                     return isMetric ? $"{cachedValue} km/h" : $"{(value / 1.60934f).ToString($"F{decimalCount}")} mile/h";
                 case Units.Speed_angular:
