@@ -222,18 +222,18 @@ namespace LorreNix.GPv3Integration.Settings
         {
             // For example, 1 m gives 3 ft and (1 - 3/3.28084) * 39.3701, about 3.37 in, shown as
             // "3 ft 3.37 inch".
-            var cachedF = Mathf.Floor(meters * footConversion);
-            var cachedI = (meters - cachedF / footConversion) * inchConversion;
+            var feet = Mathf.Floor(meters * footConversion);
+            var inches = (meters - feet / footConversion) * inchConversion;
             
-            if (cachedF < 0)
+            if (feet < 0)
                 return "-" + DistanceConvertionToString(-meters, decimalCount);
             else
             {
                 // Drops the inch part when it would show as zero at the given precision.
-                if (Truncate(cachedI, decimalCount) == 0)
-                    return $"{cachedF} ft";
+                if (Truncate(inches, decimalCount) == 0)
+                    return $"{feet} ft";
                 else
-                    return $"{cachedF} ft {cachedI.ToString($"F{decimalCount}")} inch";
+                    return $"{feet} ft {inches.ToString($"F{decimalCount}")} inch";
             }
         }
 
