@@ -20,9 +20,9 @@ namespace LorreNix
         private static int s_keycodeCount = 0;
         private static readonly KeyCode[] s_keycodes = (KeyCode[])Enum.GetValues(typeof(KeyCode));
 
-        private long lastUpdateTime = 0;
-        private List<KeyCode> s_pressed = new List<KeyCode>();
-        private List<KeyCode> s_pressedPrevious = new List<KeyCode>();
+        private long lastUpdateFrame = 0;
+        private List<KeyCode> pressed = new List<KeyCode>();
+        private List<KeyCode> pressedPrevious = new List<KeyCode>();
         
         public UnblockingInput()
         {
@@ -35,11 +35,11 @@ namespace LorreNix
         private void Update()
         {
             // Cache the info so that it only has to be retrieved once per frame.
-            if (lastUpdateTime != Time.frameCount)
+            if (lastUpdateFrame != Time.frameCount)
             {
                 // A copy, not the same reference. If both fields pointed at one list, GetKeyDown
                 // and GetKeyUp could never be true.
-                s_pressedPrevious = new List<KeyCode>(s_pressed);
+                pressedPrevious = new List<KeyCode>(pressed);
 
                 for (int i = 0; i < s_keycodeCount; i++)
                 {
@@ -50,35 +50,35 @@ namespace LorreNix
                     if (Input.GetKey(key))
                     {
                         // The Contains checks keep each key at most once in the list.
-                        if (!s_pressed.Contains(key))
-                            s_pressed.Add(key);
+                        if (!pressed.Contains(key))
+                            pressed.Add(key);
                     }
                     else
                     {
-                        if (s_pressed.Contains(key))
-                            s_pressed.Remove(key);
+                        if (pressed.Contains(key))
+                            pressed.Remove(key);
                     }
                 }
-                lastUpdateTime = Time.frameCount;
+                lastUpdateFrame = Time.frameCount;
             }
         }
 
         public bool GetKeyDown(KeyCode keyCode)
         {
             Update();
-            return (s_pressed.Contains(keyCode) && (!s_pressedPrevious.Contains(keyCode)));
+            return (pressed.Contains(keyCode) && (!pressedPrevious.Contains(keyCode)));
         }
 
         public bool GetKey(KeyCode keyCode)
         {
             Update();
-            return (s_pressed.Contains(keyCode));
+            return (pressed.Contains(keyCode));
         }
 
         public bool GetKeyUp(KeyCode keyCode)
         {
             Update();
-            return ((!s_pressed.Contains(keyCode)) && (s_pressedPrevious.Contains(keyCode)));
+            return ((!pressed.Contains(keyCode)) && (pressedPrevious.Contains(keyCode)));
         }
 
         public bool IsControlPressed()
