@@ -13,14 +13,14 @@ namespace UnityEngine.UI.Extensions
         private void Update()
         {
             //mouse X axis movement
-            Vector3 tempAxis = new Vector3();
+            Vector3 position = new Vector3();
             // Position is the mouse pixel position times the sensitivity, so xSens is world units
             // per pixel: x 400 with xSens 0.01 gives 4.
-            tempAxis.x = Input.mousePosition.x * xSens;
-            tempAxis.y = Input.mousePosition.y * ySens - 1f; //-1f is to convert ySens from screen space to world space
+            position.x = Input.mousePosition.x * xSens;
+            position.y = Input.mousePosition.y * ySens - 1f; //-1f is to convert ySens from screen space to world space
             // Keeping z keeps the cursor on its own depth plane.
-            tempAxis.z = transform.position.z;
-            transform.position = tempAxis;
+            position.z = transform.position.z;
+            transform.position = position;
 
             //update the static global pointer space for the VRInputModule so it can tell pointer events were they should go to
             VRInputModule.cursorPosition = transform.position;
