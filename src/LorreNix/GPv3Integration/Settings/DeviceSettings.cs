@@ -16,7 +16,7 @@ namespace LorreNix.GPv3Integration.Settings
         /// Singleton. Only access public object from the unique object instance of the class.
         /// </ summary >
         [NonSerialized]
-        private static LorreNix.GPv3Integration.Settings.DeviceSettings _singleton;
+        private static DeviceSettings _singleton;
 
         /// < summary >
         /// Get or set the unique object instance of the class. Import settings from file, or create a new settings from setting value and from default otherwise.

@@ -14,7 +14,7 @@ namespace LorreNix.GPv3Integration.Settings
         /// Singleton. Only access public object from the unique object instance of the class.
         /// </ summary >
         [System.NonSerialized]
-        private static LorreNix.GPv3Integration.Settings.LocalSettings _singleton;
+        private static LocalSettings _singleton;
         /// < summary >
         /// Paths of data file and folder
         /// </ summary >
