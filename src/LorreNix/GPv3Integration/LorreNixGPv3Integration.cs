@@ -417,8 +417,7 @@ namespace LorreNix.GPv3Integration
 
         private static string IgnoreJSONProperties(string json, string[] ignoredNames)
         {
-            JObject obj = JObject.Parse(json);
-            JObject filtered = IgnoreJObjectProperties(obj, ignoredNames);
+            JObject filtered = IgnoreJObjectProperties(JObject.Parse(json), ignoredNames);
 
             return filtered?.ToString() ?? string.Empty;
         }
