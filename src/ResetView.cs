@@ -50,7 +50,6 @@ public class ResetView : MonoBehaviour
             float rotationAngle = mainCamera.rotation.eulerAngles.y;
             cameraRig.Rotate(0f, -rotationAngle, 0f);
             Vector3 cameraOffsetFromTrackingSpace = mainCamera.position - cameraRig.position;
-            float tempPos = mainCamera.position.y;
             // The offset is measured after the rotation, because rotating the rig moves the camera
             // relative to it.
             cameraRig.position = -cameraOffsetFromTrackingSpace;
