@@ -19,9 +19,9 @@ namespace Solvira
 
         public static ThreadController Instantiate(Transform parent, string genratedObjectName)
         {
-            GameObject @object = new GameObject(genratedObjectName);
-            @object.transform.SetParent(parent);
-            ThreadController threadController = @object.AddComponent<ThreadController>();
+            GameObject controllerObject = new GameObject(genratedObjectName);
+            controllerObject.transform.SetParent(parent);
+            ThreadController threadController = controllerObject.AddComponent<ThreadController>();
             threadController.Init();
             return threadController;
         }
