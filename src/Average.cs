@@ -54,7 +54,7 @@ public class Average<T>
         }, maxCount);
     }
 
-    public virtual T GetParametricSmoothAvg(Average<T>.ParametricCoefficient getCoefficent, int maxCount = -1)
+    public virtual T GetParametricSmoothAvg(ParametricCoefficient getCoefficent, int maxCount = -1)
     {
 
         // value weight count should not exceed raw values count and pre-defined limit ${maxCount}.
@@ -70,7 +70,7 @@ public class Average<T>
         for (int i = 0; i < count; i++)
         {
             // get the coefficient dynamically
-            float coefficient = getCoefficent.Invoke(i, count);
+            float coefficient = getCoefficent(i, count);
 
             coefficientSum += coefficient;
             try
