@@ -36,6 +36,6 @@ public class GlobalFunctions
         foreach (float val in list)
             sum += val;
 
-        return sum / (float)list.Count;
+        return sum / list.Count;
     }
 }
