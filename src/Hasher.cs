@@ -164,7 +164,7 @@ public class Hasher
                 bool isDirectory = keyChar == 'd';
 
                 int depth = 0;
-                while ((ushort)streamReader.Peek() == '\t') // 0x09 is the code for '    ' so '\t'
+                while (streamReader.Peek() == '\t') // 0x09 is the code for '    ' so '\t'
                 {
                     depth++;
                     streamReader.Read(); // consume next char (as it will be a tabulation which was not used in read)
@@ -187,7 +187,7 @@ public class Hasher
                     position++;
 
                     name += keyChar;
-                } while ((ushort)streamReader.Peek() != '\t' && !streamReader.EndOfStream);
+                } while (streamReader.Peek() != '\t' && !streamReader.EndOfStream);
 
                 streamReader.Read(); // consume tabulation
 
