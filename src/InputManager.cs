@@ -20,7 +20,7 @@ public class InputManager : MonoBehaviour
         controllerLeftJoystick.y = Input.GetAxis("Vertical");
         // Atan2(x, y) measures from straight up, clockwise: up is 0, right 90, left -90, down 180
         // or -180.
-        controllerLeftJoystickAngle = 180 / Mathf.PI * Mathf.Atan2(Input.GetAxis("Horizontal"), Input.GetAxis("Vertical")); 
+        controllerLeftJoystickAngle = Mathf.Rad2Deg * Mathf.Atan2(Input.GetAxis("Horizontal"), Input.GetAxis("Vertical")); 
         // The 0.8 magnitude threshold is the dead zone used by every stick direction below.
         if (controllerLeftJoystick.magnitude > .8f)
             Debug.Log(controllerLeftJoystickAngle);
