@@ -166,9 +166,9 @@ public class HashDirectory : HashFile
              return concatenation;
          }).ToArray();
 
-        using (SHA256 hash = SHA256.Create())
+        using (SHA256 hasher = SHA256.Create())
         {
-            _hash = hash.ComputeHash(concatenatedChildHash);
+            _hash = hasher.ComputeHash(concatenatedChildHash);
         }
     }
 }

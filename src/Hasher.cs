@@ -299,9 +299,9 @@ public class Hasher
                 return concatenation;
             }).ToArray();
 
-        using (SHA256 hash = SHA256.Create())
+        using (SHA256 hasher = SHA256.Create())
         {
-            return hash.ComputeHash(concatenatedHash);
+            return hasher.ComputeHash(concatenatedHash);
         }
     }
     /// <summary>
