@@ -53,14 +53,14 @@ namespace Solvira.Device.Platform.Internal.StaticVR
             if (StaticVR_Manager.Instance.usage == Usage.Optionnal && timer.Elapsed.TotalSeconds > duration)
             {
                 LogWarning("[StaticVR] Timeout", "Can't find the platforms.", StaticVR_Manager.Verbose);
-                return new StateMachine.Stop(State.Disabled.GetValue());
+                return new StateMachine.Stop((int)State.Disabled);
             }
 
             // Validate connection
-            ForcePlateDevice_KFORCEPlates forcePlates = StaticVR_Manager.CurrentForcePlateDevice as ForcePlateDevice_KFORCEPlates;
+            ForcePlateDevice_KFORCEPlates fp_INTRICATOM = StaticVR_Manager.CurrentForcePlateDevice as ForcePlateDevice_KFORCEPlates;
             // Both plates must report an open serial port; one open plate alone keeps the search
             // going.
-            if (forcePlates?.GetLeftPlatform()?.GetSerialPort()?.IsOpen == true && forcePlates?.GetRightPlatform()?.GetSerialPort()?.IsOpen == true)
+            if (fp_INTRICATOM?.GetLeftPlatform()?.GetSerialPort()?.IsOpen == true && fp_INTRICATOM?.GetRightPlatform()?.GetSerialPort()?.IsOpen == true)
             {
                 return new StaticVRState_Running();
             }
